@@ -1,0 +1,34 @@
+using System.Reflection;
+
+namespace Definitions
+{
+    /// <summary>
+    /// Build-stamped constants; values are filled in at build time, not maintained by hand.
+    /// </summary>
+    static class AssemblyConstants
+    {
+        public const string ProductVersion = "2.7.0";
+        public const string AssemblyVersion = "2.7.0.2698";
+        public const string AssemblyFileVersion = "2.7.0.2698";
+        public const string AssemblyInformationalVersion = "2.7.0";
+    
+        public const string AssemblyProduct = "LogMan II";
+        public const string AssemblyCompany = "Velledex Climate Technologies";
+        public const string AssemblyCopyright = "Copyright © Velledex Climate Technologies 2007-15";
+        public const string AssemblyTrademark = "";
+    
+        public const string LatestRevision = "2698";
+        /// <summary>
+        /// These strings are plain text and are not parsed as dates.
+        /// </summary>
+        public static string BuildTime { get { return "2015/06/09 12:44:57"; } }
+        public static string LatestRevisionDate { get { return "2015/06/09 12:44:04"; } }
+        public static string RevisionRange { get { return "2684:2698"; } }
+        /// <summary>
+        /// Both sides are literals, so these return fixed values stamped at build time.
+        /// </summary>
+        public static bool MixedUpdateRevisions { get { return "true".Equals("true"); } }
+        public static bool LocalModifications { get { return "false".Equals("true"); } }
+        public static string RepositoryURL { get { return "https://svn.example/svn/SolreTra_PD/2681 LogMan II/trunk/vs/LogManII"; } }
+    }
+}

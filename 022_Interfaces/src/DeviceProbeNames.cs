@@ -1,0 +1,10 @@
+namespace Interfaces
+{
+    public enum DeviceProbeNames
+    {
+        USDA1,
+        USDA2,
+        USDA3,
+        USDA4
+    }
+}

@@ -1,0 +1,8 @@
+namespace Interfaces
+{
+    public enum DeviceRequestType
+    {
+        Read,
+        Write
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Interfaces
+{
+    public interface IDeviceContainerInformation
+    {
+        event EventHandler<DeviceContainerInformationEventArgs> ContainerInformationResponse;
+        bool ReadContainerInformation();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Interfaces
+{
+    public enum ProbeCalibrationRequestType
+    {
+        ResetCalibration,
+        ReadCalibrationInfo,
+        CalibrateProbes
+    }
+}

@@ -1,0 +1,10 @@
+namespace Util
+{
+	#region Enumerations
+
+	/// <summary>
+	/// Logging levels
+	/// </summary>
+	public enum Levels	{ Debug, Info, Warning, Error, Catastrophic }
+	#endregion
+}
