@@ -5,6 +5,6 @@ namespace Util
 	/// <summary>
 	/// Logging levels
 	/// </summary>
-	public enum Levels	{ Debug, Info, Warning, Error, Catastrophic }
+	public enum Levels	{ Debug, Info, Warning, Error, Catastrophic, Fatal }
 	#endregion
 }
