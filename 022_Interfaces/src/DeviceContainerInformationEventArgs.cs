@@ -12,6 +12,12 @@ namespace Interfaces
     {
         IDictionary<ContainerInformation, Object> m_data;
 
+        /// <summary>
+        /// One key per datum, whatever a controller family calls it: ContainerId (the container
+        /// number), ContainerTime (the controller clock), Tripstart, ControllerId (the
+        /// controller's own serial number), SoftwareVersion (its software release), TKUnitId (the
+        /// unit id) and TKSerialNumber (the unit serial number).
+        /// </summary>
         public enum ContainerInformation
         {
             ContainerId,

@@ -7,6 +7,10 @@ namespace Interfaces
     {
         Success,
         Failed,
-        Cancelled
+        Cancelled,
+        /// <summary>
+        /// The request threw; set by DeviceDriver before the handler is called.
+        /// </summary>
+        Exception
     }
 }

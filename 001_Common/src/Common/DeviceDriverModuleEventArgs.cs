@@ -51,7 +51,7 @@ namespace Common
                 // Each Is... flag matches exactly one status value. At most one of them is true,
                 // and a connected state with a date problem or in flash load mode does not count
                 // as IsDeviceConnected.
-                return m_connectionStatus == ConnectionStatus.DeviceConnected;
+                return m_connectionStatus == ConnectionStatus.Connected;
             }
         }
         /// <summary>
@@ -63,7 +63,7 @@ namespace Common
         {
             get
             {
-                return m_connectionStatus == ConnectionStatus.DeviceConnectedDateTimeOOR;
+                return m_connectionStatus == ConnectionStatus.ConnectedDateTimeOOR;
             }
         }
         /// <summary>
@@ -74,7 +74,7 @@ namespace Common
         {
             get
             {
-                return m_connectionStatus == ConnectionStatus.DeviceConnectedDateTimeInvalid;
+                return m_connectionStatus == ConnectionStatus.ConnectedDateTimeInvalid;
             }
         }
         /// <summary>
@@ -85,7 +85,7 @@ namespace Common
         {
             get
             {
-                return m_connectionStatus == ConnectionStatus.DeviceConnectedFlashLoadMode;
+                return m_connectionStatus == ConnectionStatus.ConnectedFlashLoadMode;
             }
         }
 

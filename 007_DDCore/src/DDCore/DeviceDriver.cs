@@ -165,7 +165,7 @@ namespace DDCore {
                 using (ProgressReporter pr = new ProgressReporter("Controller")) {
                     pr.SetMessage("Connecting...");
 
-                    this.Connect(pr, out status, out message);
+                    this.Connect(pr, ref status, ref message);
                     switch (status) {
                         case ConnectionStatus.Connected:
                         case ConnectionStatus.ConnectedDateTimeOOR:
@@ -322,7 +322,7 @@ namespace DDCore {
         /// <summary>
         /// Is called from the driver thread and should connect to the controller.
         /// </summary>
-        protected abstract void Connect(ProgressReporter pr, out ConnectionStatus status, out String message);
+        protected abstract void Connect(ProgressReporter pr, ref ConnectionStatus status, ref String message);
 
         /// <summary>
         /// Is called from the driver thread.

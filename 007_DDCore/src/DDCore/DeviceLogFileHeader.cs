@@ -171,12 +171,12 @@ namespace DDCore {
             // All three probes must be present; otherwise every slot gets the neutral default for
             // the active mode.
             if (this.m_corrInfo != null &&
-                this.m_corrInfo.HasProbe(DeviceProbeNames.Supply) &&
-                this.m_corrInfo.HasProbe(DeviceProbeNames.Return) &&
+                this.m_corrInfo.HasProbe(DeviceProbeNames.SupplyAir) &&
+                this.m_corrInfo.HasProbe(DeviceProbeNames.ReturnAir) &&
                 this.m_corrInfo.HasProbe(DeviceProbeNames.AmbientAir)) {
 
-                logFile.WriteByte(this.CorrFactorToByte(this.m_corrInfo.GetProbe(DeviceProbeNames.Supply).Value));
-                logFile.WriteByte(this.CorrFactorToByte(this.m_corrInfo.GetProbe(DeviceProbeNames.Return).Value));
+                logFile.WriteByte(this.CorrFactorToByte(this.m_corrInfo.GetProbe(DeviceProbeNames.SupplyAir).Value));
+                logFile.WriteByte(this.CorrFactorToByte(this.m_corrInfo.GetProbe(DeviceProbeNames.ReturnAir).Value));
                 logFile.WriteByte(this.CorrFactorToByte(this.m_corrInfo.GetProbe(DeviceProbeNames.AmbientAir).Value));
             } else {
                 if (this.m_selveZaCorrFactorMode) {
