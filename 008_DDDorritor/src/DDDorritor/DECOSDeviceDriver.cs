@@ -105,7 +105,7 @@ namespace DDDorritor
             // Parity and stop bits are fixed once here. Only the baud rate changes between
             // attempts. The cast assumes the channel is an RS232CommChannel.
             rs232.Parity = Parity.None;
-            rs232.StopBits = StopBits.OneStopBit;
+            rs232.StopBits = StopBits.One;
 
             // Try normal connection
             // Try baud rates between 9600 and 38400 bps

@@ -41,8 +41,8 @@ namespace TORROMEX
 
                 rs232Channel.BaudRate = baudSpeed;
                 // Every speed change also forces no parity and one stop bit.
-                rs232Channel.Parity = CommRS232.Parity.NONE;
-                rs232Channel.StopBits = CommRS232.StopBits._1;
+                rs232Channel.Parity = CommRS232.Parity.None;
+                rs232Channel.StopBits = CommRS232.StopBits.One;
             }
 
 			return true;
