@@ -7,4 +7,6 @@ cd "$(dirname "$0")"
 mkdir -p stubs/build
 gcc -shared -fPIC -o stubs/build/libptyioctl.so stubs/serial/ptyioctl.c -ldl
 export XDG_CONFIG_HOME="$(mktemp -d)"
+# The code writes paths with backslashes; Mono maps them.
+export MONO_IOMAP=all
 LD_PRELOAD="$PWD/stubs/build/libptyioctl.so" xvfb-run -a dotnet test LogManII.slnx "$@"
