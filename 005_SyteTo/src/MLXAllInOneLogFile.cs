@@ -1,4 +1,5 @@
 using System;
+using DDCore;
 using Interfaces;
 using Util;
 
@@ -164,17 +165,16 @@ namespace SyteTo
                     // Write the record header (FILEID, RECTYPE, OFFSET, DAYRECORDNO)
                     CreateCTDRecordHeader(protocol, DeviceHeaderType.EnhancedHeaderRecord);
 
-                    WriteEnhancedCTDHeader(pr, protocol);
+                    return WriteEnhancedCTDHeader(pr, protocol);
                 }
                 else
                 {
                     // Write the record header (FILEID, RECTYPE, OFFSET, DAYRECORDNO)
                     CreateCTDRecordHeader(protocol, DeviceHeaderType.HeaderRecord);
 
-                    WriteNormalCTDHeader(pr, protocol);
+                    // A failed read leaves the CTD header incomplete, so the transfer fails.
+                    return WriteNormalCTDHeader(pr, protocol);
                 }
-
-                return true;
             }
 
             return false;
@@ -197,7 +197,7 @@ namespace SyteTo
             WriteString(SafeID, 11);
 
             // 'From' date depends on the filter type used in device download.
-            if (Filter.Type == DeviceLogFilter.FilterType.Records)
+            if (Filter.Type == DeviceLogFilter.FilterType.FromTripStart)
             {
                 // For now, this is as specified by specification.
                 date = m_tripStartInfo.TripBeginDate;
@@ -214,9 +214,9 @@ namespace SyteTo
                 WriteByte(Convert.ToByte(date.Month));
                 WriteByte(Convert.ToByte(date.Year - 2000));
             }
-            else if (Filter.Type == DeviceLogFilter.FilterType.Trips)
+            else if (Filter.Type == DeviceLogFilter.FilterType.Empty)
             {
-                // This should not happen, but just in case, default values.
+                // All data: the download starts at the first record.
                 date = m_tripStartInfo.FirstRecordDate;
                 WriteByte(Convert.ToByte(date.Day));
                 WriteByte(Convert.ToByte(date.Month));
@@ -388,7 +388,7 @@ namespace SyteTo
             // Trip Start Date DD:MM:YY.
             WriteBytes(new Byte[] { 0x03, 0x00 });
             DateTime tripStartDate;
-            if (Filter.Type == DeviceLogFilter.FilterType.Records)
+            if (Filter.Type == DeviceLogFilter.FilterType.FromTripStart)
             {
                 tripStartDate = m_tripStartInfo.TripBeginDate;
             }
@@ -396,9 +396,9 @@ namespace SyteTo
             {
                 tripStartDate = Filter.FromDate;
             }
-            else if (Filter.Type == DeviceLogFilter.FilterType.Trips)
+            else if (Filter.Type == DeviceLogFilter.FilterType.Empty)
             {
-                // This should not happen, but just in case, default values.
+                // All data: the download starts at the first record.
                 tripStartDate = m_tripStartInfo.FirstRecordDate;
             }
             else

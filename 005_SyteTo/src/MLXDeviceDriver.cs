@@ -382,9 +382,8 @@ namespace SyteTo
 						pr.SetMessage(i, RETRY_COUNT, "Reading reefer unit comment...", false);
 						pr.IncrementStep();
 						result = this.m_protocol.ReadISOTripComment(out rIsoTripComment, out rMaxLength);
-						// This compares the written string with itself, so success depends only on
-						// the read call.
-						result &= wReeferUnitComment.Equals(wReeferUnitComment);
+						// The write counts only when the comment read back equals the one written.
+						result &= wReeferUnitComment.Equals(rIsoTripComment);
 
 						if (result == true)
 						{
@@ -471,10 +470,10 @@ namespace SyteTo
 				case ProbeCalibrationRequestType.ResetCalibration:
 					this.ReqImplResetCalibration(args);
 					break;
-				case ProbeCalibrationRequestType.Read:
+				case ProbeCalibrationRequestType.ReadCalibrationInfo:
 					this.ReqImplReadProbeCalibrationInfo(args);
 					break;
-				case ProbeCalibrationRequestType.Calibrate:
+				case ProbeCalibrationRequestType.CalibrateProbes:
 					this.ReqImplCalibrateProbes(args);
 					break;
 			}
@@ -621,7 +620,7 @@ namespace SyteTo
 				{
 					tripStartTime = tripStartInfo.TripBeginDate;
 				}
-				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.TripStartTime,
+				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.Tripstart,
 					tripStartTime);
 
 				pr.SetMessage("Reading device info...");
@@ -641,9 +640,9 @@ namespace SyteTo
 					// 2} gives "01-02".
 					controllerVersion = BitConverter.ToString(deviceInfo.ControllerSWRev);
 				}
-				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ControllerSerialNo,
+				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ControllerId,
 					controllerSerialNo);
-				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ControllerVersion,
+				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.SoftwareVersion,
 					controllerVersion);
 				// Reported as success even if every read failed; callers must check the
 				// placeholder values.
@@ -768,7 +767,7 @@ namespace SyteTo
 				// Only the all-in-one log is supported; a new array is made on each get, so
 				// callers may change it.
 				DeviceLogType[] types = {
-					DeviceLogType.AllInOne
+					DeviceLogType.AllInOneLog
 				};
 				return types;
 			}
@@ -804,14 +803,14 @@ namespace SyteTo
 		{
 			return this.AddRequest(
 				RequestType.ProbeCalibration, this.ProbeCalibrationResponse,
-				new DeviceProbeCalibationEventArgs(DeviceRequestType.Read, ProbeCalibrationRequestType.Read));
+				new DeviceProbeCalibationEventArgs(DeviceRequestType.Read, ProbeCalibrationRequestType.ReadCalibrationInfo));
 		}
 
 		public bool CalibrateProbes()
 		{
 			return this.AddRequest(
 				RequestType.ProbeCalibration, this.ProbeCalibrationResponse,
-				new DeviceProbeCalibationEventArgs(DeviceRequestType.Read, ProbeCalibrationRequestType.Calibrate));
+				new DeviceProbeCalibationEventArgs(DeviceRequestType.Read, ProbeCalibrationRequestType.CalibrateProbes));
 		}
 
 		#endregion

@@ -418,7 +418,7 @@ namespace SyteTo
 			// number and two zero bytes (mode 1, start from a record number).
 			m_txTable.Clear();
 
-			if( logFile.Filter.Type == DeviceLogFilter.FilterType.Trip )
+			if( logFile.Filter.Type == DeviceLogFilter.FilterType.FromTripStart )
 			{
 				currentDayRecord = 0;
 				dateFrom = logFile.TripStartInfo.TripBeginDate;
@@ -428,7 +428,7 @@ namespace SyteTo
 				m_txTable.AddByte( (byte)( dateFrom.Year - 2000 ) );
 				m_txTable.AddByte( 0x01 );
 			}
-			else if( logFile.Filter.Type == DeviceLogFilter.FilterType.Date )
+			else if( logFile.Filter.Type == DeviceLogFilter.FilterType.FromDate )
 			{
 				currentDayRecord = 0;
 				dateFrom = logFile.Filter.FromDate;
@@ -438,7 +438,7 @@ namespace SyteTo
 				m_txTable.AddByte( (byte)( dateFrom.Year - 2000 ) );
 				m_txTable.AddByte( 0x01 );
 			}
-			else if( logFile.Filter.Type == DeviceLogFilter.FilterType.RecordCount )
+			else if( logFile.Filter.Type == DeviceLogFilter.FilterType.Empty )
 			{
 				currentDayRecord = 1;
 				m_txTable.AddByte( 1 );
@@ -671,8 +671,8 @@ namespace SyteTo
 			{
 				tempInfo = new ProbeTemperatureInfo();
 				tempInfo.AddProbe( DeviceProbeNames.ReturnAir, m_rxTable.GetFloat( 74 ) );
-				tempInfo.AddProbe( DeviceProbeNames.Supply1  , m_rxTable.GetFloat( 78 ) );
-				tempInfo.AddProbe( DeviceProbeNames.Ambient  , m_rxTable.GetFloat( 82 ) );
+				tempInfo.AddProbe( DeviceProbeNames.SupplyAir, m_rxTable.GetFloat( 78 ) );
+				tempInfo.AddProbe( DeviceProbeNames.AmbientAir, m_rxTable.GetFloat( 82 ) );
 				tempInfo.AddProbe( DeviceProbeNames.Supply2  , m_rxTable.GetFloat( 86 ) );
 				
 				return true;
@@ -691,8 +691,8 @@ namespace SyteTo
 			if( m_ccnProtocol.ReadTable( MLXCCNProtocol.Address.DataCorder, 8, 2, m_rxTable ) )
 			{
 				corrInfo.AddProbe( DeviceProbeNames.ReturnAir, m_rxTable.GetFloat( 23 ) );
-				corrInfo.AddProbe( DeviceProbeNames.Supply1  , m_rxTable.GetFloat( 32 ) );
-				corrInfo.AddProbe( DeviceProbeNames.Ambient  , m_rxTable.GetFloat( 41 ) );
+				corrInfo.AddProbe( DeviceProbeNames.SupplyAir, m_rxTable.GetFloat( 32 ) );
+				corrInfo.AddProbe( DeviceProbeNames.AmbientAir, m_rxTable.GetFloat( 41 ) );
 				corrInfo.AddProbe( DeviceProbeNames.Supply2  , m_rxTable.GetFloat( 50 ) );
 
 				return true;

@@ -43,6 +43,8 @@ namespace Controller
         {
             switch (name)
             {
+                case "ddmmcciiia": return new Iiia();
+                case "syteto": return new Mlx(switches);
                 default:
                     return null;
             }

@@ -357,7 +357,7 @@ namespace SyteTo.ML1
 				// A new array is built on each get, so callers cannot change what the driver
 				// reports.
 				DeviceLogType[] typeCollection = new DeviceLogType[] {
-					DeviceLogType.AllInOne
+					DeviceLogType.AllInOneLog
 				};
 				return typeCollection;
 			}

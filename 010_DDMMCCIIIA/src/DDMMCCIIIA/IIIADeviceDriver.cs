@@ -112,7 +112,7 @@ namespace DDMMCCIIIA
                     // stays at the last speed tried, 4800.
                     if (m_protocol.Connect())
                     {
-                        status = ConnectionStatus.Success;
+                        status = ConnectionStatus.Connected;
                         return;
                     }
                 }
@@ -255,15 +255,15 @@ namespace DDMMCCIIIA
             // A log type with no case here leaves args.Result untouched.
             switch (args.Log)
             {
-                case DeviceLogType.TemperatureShock:
+                case DeviceLogType.TemperatureLog:
                     ReqImplReadAndSaveTemperatureLog(args);
                     break;
 
-                case DeviceLogType.PTI:
+                case DeviceLogType.PTILog:
                     ReqImplReadAndSavePTILog(args);
                     break;
 
-                case DeviceLogType.Event:
+                case DeviceLogType.EventLog:
                     ReqImplReadAndSaveEventLog(args);
                     break;
             }
@@ -380,7 +380,7 @@ namespace DDMMCCIIIA
                 {
                     readContainerID = null;
                 }
-                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ContainerID, readContainerID);
+                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ContainerId, readContainerID);
                 
                 args.Result = DeviceResult.Success;
                 pr.SetFinalMessage("Container information read.");
@@ -406,9 +406,9 @@ namespace DDMMCCIIIA
                 // A new array is built on every get, so changes made by callers are not kept.
                 return new[]
                 {
-                    DeviceLogType.TemperatureShock,
-                    DeviceLogType.Event,
-                    DeviceLogType.PTI
+                    DeviceLogType.TemperatureLog,
+                    DeviceLogType.EventLog,
+                    DeviceLogType.PTILog
                 };
             }
         }

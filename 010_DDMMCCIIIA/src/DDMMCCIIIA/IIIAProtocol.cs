@@ -202,6 +202,9 @@ namespace DDMMCCIIIA
                         case IIIADataProtocol.ReceiveMsgResult.MoreData:
                             WriteReceivedMsg(logFile);
                             msgResult = m_dataProtocol.ReceiveMsg(249, m_rxData);
+                            // The frame that ends the stream (EndOfData) also ends the loop, so it is written here.
+                            if (msgResult == IIIADataProtocol.ReceiveMsgResult.EndOfData)
+                                WriteReceivedMsg(logFile);
                             break;
                     }
                     pr.IndicateProgress();
@@ -240,6 +243,9 @@ namespace DDMMCCIIIA
                         case IIIADataProtocol.ReceiveMsgResult.MoreData:
                             WriteReceivedMsg(logFile);
                             msgResult = m_dataProtocol.ReceiveMsg(247, m_rxData);
+                            // The frame that ends the stream (EndOfData) also ends the loop, so it is written here.
+                            if (msgResult == IIIADataProtocol.ReceiveMsgResult.EndOfData)
+                                WriteReceivedMsg(logFile);
                             break;
                     }
                     pr.IndicateProgress();
@@ -287,6 +293,9 @@ namespace DDMMCCIIIA
                                 case IIIADataProtocol.ReceiveMsgResult.MoreData:
                                     WriteReceivedMsg(logFile);
                                     msgResult = m_dataProtocol.ReceiveMsg(242, m_rxData);
+                                    // The frame that ends the stream (EndOfData) also ends the loop, so it is written here.
+                                    if (msgResult == IIIADataProtocol.ReceiveMsgResult.EndOfData)
+                                        WriteReceivedMsg(logFile);
                                     break;
                             }
                             pr.IndicateProgress();
