@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using CommRS232;
 using System.IO;
 using System.Threading;
 using DDCore;
@@ -62,6 +66,54 @@ namespace Tests
             {
                 unsubscribe(handler);
             }
+        }
+
+        private static readonly HashSet<Common.DeviceDriverModule> m_subscribed = new HashSet<Common.DeviceDriverModule>();
+
+        /// <summary>
+        /// The program's one instance of the module (from its DeviceDriverModuleManager). A
+        /// module raises ConnectResult with no check for subscribers, so it gets one here, as the
+        /// connect form gives it one.
+        /// </summary>
+        public static T Module<T>() where T : Common.DeviceDriverModule
+        {
+            T module = LogManIIPCApp.DeviceDriverModuleManager.GetInstance().Modules.OfType<T>().Single();
+            lock (m_subscribed)
+            {
+                if (m_subscribed.Add(module))
+                    module.ConnectResult += delegate { };
+            }
+            return module;
+        }
+
+        /// <summary>
+        /// The module's driver, as its forms use it.
+        /// </summary>
+        public static DeviceDriver DriverOf(Common.DeviceDriverModule module)
+        {
+            return (DeviceDriver)typeof(Common.DeviceDriverModule).GetField("m_driver", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module);
+        }
+
+        /// <summary>
+        /// Connects the module on COM&lt;port&gt; as the connect form does, and returns what it
+        /// reports first.
+        /// </summary>
+        public static Common.DeviceDriverModuleEventArgs Connect(Common.DeviceDriverModule module, int port, int timeoutMs = 120000)
+        {
+            return Await<Common.DeviceDriverModuleEventArgs>(h => module.ConnectResult += h, h => module.ConnectResult -= h,
+                () => module.Connect(RS232CommChannel.GetInstance(port)), timeoutMs);
+        }
+
+        /// <summary>
+        /// Disconnects the module and waits until its driver has stopped.
+        /// </summary>
+        public static void Disconnect(Common.DeviceDriverModule module)
+        {
+            module.Disconnect();
+            DeviceDriver driver = DriverOf(module);
+            for (int i = 0; i < 1600 && driver.Status != DeviceDriverStatus.Stopped; i++)
+                Thread.Sleep(25);
+            Assert.Equal(DeviceDriverStatus.Stopped, driver.Status);
         }
 
         /// <summary>

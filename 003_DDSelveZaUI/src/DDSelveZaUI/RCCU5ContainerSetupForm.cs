@@ -42,7 +42,7 @@ namespace DDSelveZaUI
             this.btnClose.Image = Resources.ButtonImages.Back;
             this.btnClose.Location = new System.Drawing.Point(5, 132);
             this.btnClose.Name = "btnClose";
-            this.btnClose.Shortcut = CommonUI.Shortcuts.Esc;
+            this.btnClose.Shortcut = CommonUI.Shortcuts.Escape;
             this.btnClose.Size = new System.Drawing.Size(230, 40);
             this.btnClose.TabIndex = 1;
             this.btnClose.Text = "Back";

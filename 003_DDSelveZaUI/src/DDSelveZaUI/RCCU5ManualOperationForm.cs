@@ -123,7 +123,7 @@ namespace DDSelveZaUI
             this.btnBack.Image = ButtonImages.BackToMainMenu;
             this.btnBack.Location = new System.Drawing.Point(5, 265);
             this.btnBack.Name = "btnBack";
-            this.btnBack.Shortcut = CommonUI.Shortcuts.Esc;
+            this.btnBack.Shortcut = CommonUI.Shortcuts.Escape;
             this.btnBack.Size = new System.Drawing.Size(230, 40);
             this.btnBack.TabIndex = 5;
             this.btnBack.Text = "Back to Main Menu";

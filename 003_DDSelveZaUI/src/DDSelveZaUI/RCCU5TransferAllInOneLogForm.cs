@@ -68,7 +68,7 @@ namespace DDSelveZaUI
             this.btnClose.Image = Resources.ButtonImages.Back;
             this.btnClose.Location = new System.Drawing.Point(5, 175);
             this.btnClose.Name = "btnClose";
-            this.btnClose.Shortcut = CommonUI.Shortcuts.Esc;
+            this.btnClose.Shortcut = CommonUI.Shortcuts.Escape;
             this.btnClose.Size = new System.Drawing.Size(230, 40);
             this.btnClose.TabIndex = 5;
             this.btnClose.Text = "Back";

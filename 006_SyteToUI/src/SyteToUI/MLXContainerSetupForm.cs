@@ -53,7 +53,7 @@ namespace SyteToUI
             this.btnClose.Image = ButtonImages.Back;
             this.btnClose.Location = new System.Drawing.Point(5, 131);
             this.btnClose.Name = "btnClose";
-            this.btnClose.Shortcut = CommonUI.Shortcuts.Esc;
+            this.btnClose.Shortcut = CommonUI.Shortcuts.Escape;
             this.btnClose.Size = new System.Drawing.Size(230, 40);
             this.btnClose.TabIndex = 1;
             this.btnClose.Text = "Back";

@@ -141,7 +141,7 @@ namespace SyteToUI
             this.btnBack.Image = ButtonImages.MainMenu;
             this.btnBack.Location = new System.Drawing.Point(5, 220);
             this.btnBack.Name = "btnBack";
-            this.btnBack.Shortcut = CommonUI.Shortcuts.Esc;
+            this.btnBack.Shortcut = CommonUI.Shortcuts.Escape;
             this.btnBack.Size = new System.Drawing.Size(230, 40);
             this.btnBack.TabIndex = 5;
             this.btnBack.Text = "Back to Main Menu";
