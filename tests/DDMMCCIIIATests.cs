@@ -1,8 +1,8 @@
 using System;
 using System.IO;
-using CommRS232;
 using DDCore;
 using DDMMCCIIIA;
+using DDMMCCIIIAUI;
 using Interfaces;
 using Util;
 using Xunit;
@@ -16,19 +16,22 @@ namespace Tests
     {
         private const int Port = 58;
 
+        /// <summary>
+        /// Runs job on the module's driver, connected to the stand-in as the program connects it.
+        /// </summary>
         private static void WithDriver(Action<IIIADeviceDriver> job)
         {
             using (new StandIn("ddmmcciiia", Port))
             {
-                IIIADeviceDriver driver = new IIIADeviceDriver();
-                Assert.Equal(ConnectionStatus.Connected, Jobs.Connect(driver, RS232CommChannel.GetInstance(Port)));
+                IIIAModule module = Jobs.Module<IIIAModule>();
+                Assert.Equal(ConnectionStatus.Connected, Jobs.Connect(module, Port).ConnectionStatus);
                 try
                 {
-                    job(driver);
+                    job((IIIADeviceDriver)Jobs.DriverOf(module));
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(module);
                 }
             }
         }

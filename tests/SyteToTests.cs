@@ -1,10 +1,10 @@
 using System;
 using System.IO;
 using System.Text;
-using CommRS232;
 using DDCore;
 using Interfaces;
 using SyteTo;
+using SyteToUI;
 using Util;
 using Xunit;
 using Info = Interfaces.DeviceContainerInformationEventArgs.ContainerInformation;
@@ -19,19 +19,23 @@ namespace Tests
     {
         private const int Port = 59;
 
+        /// <summary>
+        /// Runs job on the module's driver, connected to the stand-in (started with switches) as
+        /// the program connects it.
+        /// </summary>
         private static void WithDriver(Action<MLXDeviceDriver> job, params string[] switches)
         {
             using (new StandIn("syteto", Port, switches))
             {
-                MLXDeviceDriver driver = new MLXDeviceDriver();
-                Assert.Equal(ConnectionStatus.Connected, Jobs.Connect(driver, RS232CommChannel.GetInstance(Port)));
+                MLXModule module = Jobs.Module<MLXModule>();
+                Assert.Equal(ConnectionStatus.Connected, Jobs.Connect(module, Port).ConnectionStatus);
                 try
                 {
-                    job(driver);
+                    job((MLXDeviceDriver)Jobs.DriverOf(module));
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(module);
                 }
             }
         }

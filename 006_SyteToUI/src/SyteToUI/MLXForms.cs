@@ -29,7 +29,7 @@ namespace SyteToUI
         public static void ShowAutomaticOperationForm()
         {
             DeviceLogCollection logs = new DeviceLogCollection();
-            logs.Add(DeviceLogType.AllInOne, DeviceLogFilter.FromTripStart);
+            logs.Add(DeviceLogType.AllInOneLog, DeviceLogFilter.FromTripStart);
             
             // Transfer logs from the trip start.
             Forms.ShowTransferringLogsForm((IDeviceLog)MLXModule.DeviceDriver, logs);

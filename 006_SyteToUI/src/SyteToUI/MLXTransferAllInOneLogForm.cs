@@ -86,7 +86,7 @@ namespace SyteToUI
             this.btnClose.Image = ButtonImages.Back;
             this.btnClose.Location = new System.Drawing.Point(5, 175);
             this.btnClose.Name = "btnClose";
-            this.btnClose.Shortcut = CommonUI.Shortcuts.Esc;
+            this.btnClose.Shortcut = CommonUI.Shortcuts.Escape;
             this.btnClose.Size = new System.Drawing.Size(230, 40);
             this.btnClose.TabIndex = 5;
             this.btnClose.Text = "Back";
@@ -126,21 +126,20 @@ namespace SyteToUI
         private void btnFromTripStart_Click(object sender, EventArgs e)
         {
             DeviceLogCollection logs = new DeviceLogCollection();
-            logs.Add(DeviceLogType.AllInOne, DeviceLogFilter.FromTripStart);
+            logs.Add(DeviceLogType.AllInOneLog, DeviceLogFilter.FromTripStart);
             Forms.ShowTransferringLogsForm((IDeviceLog)MLXModule.DeviceDriver, logs);
         }
 
         private void btnFromDate_Click(object sender, EventArgs e)
         {
-            // default(DateTime) is DateTime.MinValue and is passed by ref as the starting value.
             // The chosen date is used only when the dialog returns true; cancelling transfers
             // nothing.
-            DateTime date = default(DateTime);
+            DateTime date;
 
-            if (Forms.ShowSelectDateForm("From date", ref date))
+            if (Forms.ShowSelectDateForm("From date", out date))
             {
                 DeviceLogCollection logs = new DeviceLogCollection();
-                logs.Add(DeviceLogType.AllInOne, DeviceLogFilter.GetFromDate(date));
+                logs.Add(DeviceLogType.AllInOneLog, DeviceLogFilter.GetFromDate(date));
                 Forms.ShowTransferringLogsForm((IDeviceLog)MLXModule.DeviceDriver, logs);
             }
         }
@@ -149,7 +148,7 @@ namespace SyteToUI
         {
             DeviceLogCollection logs = new DeviceLogCollection();
             // All Data passes DeviceLogFilter.Empty instead of a trip-start or date filter.
-            logs.Add(DeviceLogType.AllInOne, DeviceLogFilter.Empty);
+            logs.Add(DeviceLogType.AllInOneLog, DeviceLogFilter.Empty);
             Forms.ShowTransferringLogsForm((IDeviceLog)MLXModule.DeviceDriver, logs);
         }
 

@@ -31,17 +31,17 @@ namespace DDMMCCIIIAUI
 		
 		private void btnRetrieveTemperatureLog_Click(object sender, EventArgs e)
 		{
-			Forms.ShowTransferringLogsForm(IIIAModule.DeviceDriver, DeviceLogType.Temperature);
+			Forms.ShowTransferringLogsForm(IIIAModule.DeviceDriver, DeviceLogType.TemperatureLog);
 		}
 		
 		private void btnRetrieveEventLog_Click(object sender, EventArgs e)
 		{
-			Forms.ShowTransferringLogsForm(IIIAModule.DeviceDriver, DeviceLogType.Event);
+			Forms.ShowTransferringLogsForm(IIIAModule.DeviceDriver, DeviceLogType.EventLog);
 		}
 
 		private void btnRetrievePTILog_Click(object sender, EventArgs e)
 		{
-			Forms.ShowTransferringLogsForm(IIIAModule.DeviceDriver, DeviceLogType.PTI);
+			Forms.ShowTransferringLogsForm(IIIAModule.DeviceDriver, DeviceLogType.PTILog);
 		}
 
 		private void btnBack_Click(object sender, EventArgs e)

@@ -11,9 +11,9 @@ namespace DDMMCCIIIAUI
 		{
 			// Logs are added in this order: temperature, event, then PTI.
 			DeviceLogCollection deviceLogsToTransfer = new DeviceLogCollection();
-			deviceLogsToTransfer.Add(Interfaces.DeviceLogType.Temperature);
-			deviceLogsToTransfer.Add(Interfaces.DeviceLogType.Event);
-			deviceLogsToTransfer.Add(Interfaces.DeviceLogType.PTI);
+			deviceLogsToTransfer.Add(Interfaces.DeviceLogType.TemperatureLog);
+			deviceLogsToTransfer.Add(Interfaces.DeviceLogType.EventLog);
+			deviceLogsToTransfer.Add(Interfaces.DeviceLogType.PTILog);
 
 			CommonUI.Forms.ShowTransferringLogsForm(IIIAModule.DeviceDriver, deviceLogsToTransfer);
 		}
