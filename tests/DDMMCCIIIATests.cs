@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using CommonUI;
 using DDCore;
 using DDMMCCIIIA;
 using DDMMCCIIIAUI;
@@ -28,6 +32,55 @@ namespace Tests
                 try
                 {
                     job((IIIADeviceDriver)Jobs.DriverOf(module));
+                }
+                finally
+                {
+                    Jobs.Disconnect(module);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs show (a module's form) and clicks through it as a user would: each step
+        /// "form title/button" clicks the button (name or text) once the form is open and the
+        /// button enabled. Returns the results the transferring-logs forms listed.
+        /// </summary>
+        internal static List<string> ClickThrough(Action show, params string[] steps)
+        {
+            List<string> results = new List<string>();
+            Queue<string[]> queue = new Queue<string[]>(steps.Select(step => step.Split('/')));
+            Ui.While(show, () =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Text == queue.Peek()[0]);
+                CustomButtonCtrl button = form == null ? null : Ui.Find<CustomButtonCtrl>(form, queue.Peek()[1]);
+                if (button == null || !button.Enabled)
+                    return false;
+                ListBox list = Ui.Find<ListBox>(form, "lbResults");
+                if (list != null)
+                    results.AddRange(list.Items.Cast<string>());
+                queue.Dequeue();
+                form.BeginInvoke((Action)button.PerformClick);
+                return queue.Count == 0;
+            });
+            Assert.Empty(queue);
+            return results;
+        }
+
+        /// <summary>
+        /// Automatic Operation: the module's form asks for the three logs under the names the
+        /// driver lists, and each is saved.
+        /// </summary>
+        [Fact]
+        public void AutomaticOperationTransfersTheThreeLogs()
+        {
+            using (new StandIn("ddmmcciiia", Port))
+            {
+                IIIAModule module = Jobs.Module<IIIAModule>();
+                Assert.Equal(ConnectionStatus.Connected, Jobs.Connect(module, Port).ConnectionStatus);
+                try
+                {
+                    Assert.Equal(new[] { "Temperature Log: saved MMMCU765.432 (MMCU7654321)", "Event Log: saved NMMCU765.432 (MMCU7654321)", "PTILog: saved OMMCU765.432 (MMCU7654321)", "Done." },
+                        ClickThrough(module.ShowAutomaticOperationForm, "Transferring Logs/Close"));
                 }
                 finally
                 {

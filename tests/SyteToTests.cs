@@ -130,6 +130,18 @@ namespace Tests
         }
 
         /// <summary>
+        /// Manual Operation, Retrieve All-In-One Log, From Date: the date chosen (today) gives
+        /// today's day record.
+        /// </summary>
+        [Fact]
+        public void TheManualFormTransfersTheLogFromTheDateChosen()
+        {
+            WithDriver(driver => Assert.Equal(new[] { "All In One Log: saved QSYTU123.456 (SYTU1234560)", "Done." },
+                DDMMCCIIIATests.ClickThrough(Jobs.Module<MLXModule>().ShowManualOperationForm, "Manual Operation/btnAllInOneLog",
+                    "Select Transfer Options/btnFromDate", "From date/OK", "Transferring Logs/Close", "Select Transfer Options/btnClose", "Manual Operation/btnBack")));
+        }
+
+        /// <summary>
         /// A date after the last day record and an ID of the wrong length end in a failed result.
         /// </summary>
         [Fact]
