@@ -81,6 +81,7 @@ namespace Tests
             {
                 menu.Show();
                 List<string> opened = new List<string>();
+                ConnectToControllerForm connectForm = null;
                 foreach (CustomButtonCtrl button in new[] { menu.btnAutomatic, menu.btnManual, menu.btnSettings, menu.btnLog })
                 {
                     Ui.While(button.PerformClick, () =>
@@ -89,10 +90,15 @@ namespace Tests
                         if (top == null)
                             return false;
                         opened.Add(top.Text);
+                        connectForm = top as ConnectToControllerForm ?? connectForm;
                         top.Close();
                         return true;
                     });
                 }
+                // The connect form stays subscribed to the modules for the program's life; here its
+                // thread ends with the test, and a module's later result would stop in it.
+                foreach (Common.DeviceDriverModule module in DeviceDriverModuleManager.GetInstance().Modules)
+                    module.ConnectResult -= connectForm.m_module_ConnectResult;
                 Assert.Equal(new[] { "Connect To Controller", "Connect To Controller", "System Settings", "Log" }, opened);
             }
         }
