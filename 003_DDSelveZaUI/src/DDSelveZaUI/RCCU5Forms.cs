@@ -8,13 +8,13 @@ namespace DDSelveZaUI
 		#region Methods
 
 		/// <summary>
-		/// Automatic operation skips the menus and transfers the Service log from trip start right
+		/// Automatic operation skips the menus and transfers the all-in-one log from trip start right
 		/// away.
 		/// </summary>
 		public static void ShowAutomaticOperationForm()
 		{
 			DeviceLogCollection logs = new DeviceLogCollection();
-			logs.Add(DeviceLogType.Service, DeviceLogFilter.FromTripStart);
+			logs.Add(DeviceLogType.AllInOneLog, DeviceLogFilter.FromTripStart);
 
 			Forms.ShowTransferringLogsForm(RCCU5Module.DeviceDriver, logs);
 		}

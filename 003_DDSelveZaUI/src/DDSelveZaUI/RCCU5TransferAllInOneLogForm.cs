@@ -98,13 +98,13 @@ namespace DDSelveZaUI
 		#region Event Handling
 
 		/// <summary>
-		/// All three transfers request the Service log. They differ only in the filter: from trip
+		/// All three transfers request the all-in-one log. They differ only in the filter: from trip
 		/// start, from a chosen date, or Empty for all data.
 		/// </summary>
 		private void btnFromTripStart_Click(object sender, EventArgs e)
 		{
 			DeviceLogCollection logs = new DeviceLogCollection();
-			logs.Add(DeviceLogType.Service, DeviceLogFilter.FromTripStart);
+			logs.Add(DeviceLogType.AllInOneLog, DeviceLogFilter.FromTripStart);
 
 			Forms.ShowTransferringLogsForm(RCCU5Module.DeviceDriver, logs);
 		}
@@ -117,7 +117,7 @@ namespace DDSelveZaUI
 			if (Forms.ShowSelectDateForm("From date", out date))
 			{
 				DeviceLogCollection logs = new DeviceLogCollection();
-				logs.Add(DeviceLogType.Service, DeviceLogFilter.GetFromDate(date));
+				logs.Add(DeviceLogType.AllInOneLog, DeviceLogFilter.GetFromDate(date));
 				Forms.ShowTransferringLogsForm(RCCU5Module.DeviceDriver, logs);
 			}
 		}
@@ -125,7 +125,7 @@ namespace DDSelveZaUI
 		private void btnAllData_Click(object sender, EventArgs e)
 		{
 			DeviceLogCollection logs = new DeviceLogCollection();
-			logs.Add(DeviceLogType.Service, DeviceLogFilter.Empty);
+			logs.Add(DeviceLogType.AllInOneLog, DeviceLogFilter.Empty);
 			Forms.ShowTransferringLogsForm(RCCU5Module.DeviceDriver, logs);
 		}
 

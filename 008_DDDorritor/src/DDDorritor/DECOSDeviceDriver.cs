@@ -157,7 +157,7 @@ namespace DDDorritor
                 if (m_flashLoadProtocol.IsConnected())
                 {
                     m_log.Info("Connect", string.Format("Connected to DECOS III in flash load mode using baud rate {0}", b));
-                    status = ConnectionStatus.FlashLoadConnected;
+                    status = ConnectionStatus.ConnectedFlashLoadMode;
                     break;
                 }
                 for (int i = 0; i < 20; i++)
@@ -249,7 +249,7 @@ namespace DDDorritor
         {
             // This controller offers only the all-in-one log. Any other type passed to
             // ReadAndSaveLog is ignored, and its Result is left unchanged.
-            get { return new DeviceLogType[] { DeviceLogType.AllInOne }; }
+            get { return new DeviceLogType[] { DeviceLogType.AllInOneLog }; }
         }
 
         /// <summary>
@@ -273,7 +273,7 @@ namespace DDDorritor
 
             switch (log)
             {
-                case DeviceLogType.AllInOne:
+                case DeviceLogType.AllInOneLog:
                     this.ReqImplReadAndSaveAllInOneLog(args);
                     break;
                 default:
@@ -579,7 +579,7 @@ namespace DDDorritor
         /// <returns>True if async operation successfully started.</returns>
         public bool ReadCalibrationInfo()
         {
-            return AddRequest(RequestType.ProbeCalibration, ProbeCalibrationResponse, new DeviceProbeCalibationEventArgs(DeviceRequestType.Read, ProbeCalibrationRequestType.ReadProbeCalibrationInfo));
+            return AddRequest(RequestType.ProbeCalibration, ProbeCalibrationResponse, new DeviceProbeCalibationEventArgs(DeviceRequestType.Read, ProbeCalibrationRequestType.ReadCalibrationInfo));
         }
 
         /// <summary>
@@ -602,7 +602,7 @@ namespace DDDorritor
                 case ProbeCalibrationRequestType.ResetCalibration:
                     ReqImplResetCalibration(args);
                     break;
-                case ProbeCalibrationRequestType.ReadProbeCalibrationInfo:
+                case ProbeCalibrationRequestType.ReadCalibrationInfo:
                     ReqImplReadProbeCalibrationInfo(args);
                     break;
                 case ProbeCalibrationRequestType.CalibrateProbes:
@@ -780,7 +780,7 @@ namespace DDDorritor
                 {
                     dateTime = DateTime.MinValue;
                 }
-                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.DateTime, dateTime);
+                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ContainerTime, dateTime);
 
                 args.Result = DeviceResult.Success;
 

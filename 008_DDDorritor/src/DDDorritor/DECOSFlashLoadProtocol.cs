@@ -140,9 +140,9 @@ namespace DDDorritor
 		{
 			var isCorrect = false;
 			DorritorControllerType controllerType;
-			// The group check only runs when ReadControllerType returns false; an unknown
-			// controller type leaves the result false.
-			if (!m_protocol.ReadControllerType(out controllerType))
+			// The group check runs only when ReadControllerType succeeds; an unknown controller
+			// type or a failed read leaves the result false.
+			if (m_protocol.ReadControllerType(out controllerType))
 			{
 				switch (controllerType)
 				{

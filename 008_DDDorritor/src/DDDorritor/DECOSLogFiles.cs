@@ -37,10 +37,10 @@ namespace DDDorritor
 			byte[] extra = new byte[18 + 107];
 			for (int i = 0; i != extra.Length; ++i)
 				extra[i] = 0;
-			InsertCalibrationValue(corrInfo, DeviceProbeNames.Probe1, extra, 19);
-			InsertCalibrationValue(corrInfo, DeviceProbeNames.Probe2, extra, 21);
-			InsertCalibrationValue(corrInfo, DeviceProbeNames.Probe3, extra, 23);
-			InsertCalibrationValue(corrInfo, DeviceProbeNames.Probe4, extra, 25);
+			InsertCalibrationValue(corrInfo, DeviceProbeNames.PPS, extra, 19);
+			InsertCalibrationValue(corrInfo, DeviceProbeNames.PO, extra, 21);
+			InsertCalibrationValue(corrInfo, DeviceProbeNames.ECT, extra, 23);
+			InsertCalibrationValue(corrInfo, DeviceProbeNames.AmbientAir, extra, 25);
 			Header.SetExtraInfo(extra);
 			pr.IndicateProgress();
 
@@ -48,19 +48,19 @@ namespace DDDorritor
 		}
 
 		/// <summary>
-		/// A missing probe is marked NotPresent; a correction outside -1 to 1 is marked Invalid,
+		/// A missing probe is marked Error; a correction outside -1 to 1 is marked OutOfRange,
 		/// which takes priority.
 		/// </summary>
 		private void InsertCalibrationValue(CorrectionFactorInfo corrInfo,  DeviceProbeNames name, byte [] buffer, int startIndex)
 		{
-			var state = ValueStates.Ok;
+			var state = ValueStates.Valid;
 			if (!corrInfo.HasProbe(name))
-				state = ValueStates.NotPresent;
+				state = ValueStates.Error;
 			// The value is read even when the probe is absent, so GetProbe must return something
 			// for every name.
 			var value = corrInfo.GetProbe(name).Value;
 			if (value < -1f || value > 1f)
-				state = ValueStates.Invalid;
+				state = ValueStates.OutOfRange;
 			TempToOffsettetBytes(state, value, true, buffer, startIndex);
 		}
 	}

@@ -325,7 +325,7 @@ namespace DDDorritor
                 info.AddProbe(DeviceProbeNames.ECT, pff);
 
                 pff = ConvertByteToTemperatureFPOne((m_rxData[3] & 0x3f), float.NaN);
-                info.AddProbe(DeviceProbeNames.Ambient, pff);
+                info.AddProbe(DeviceProbeNames.AmbientAir, pff);
 
                 return true;
             }
@@ -776,7 +776,7 @@ namespace DDDorritor
 
         /// <summary>
         /// Event log section (ESC H). Filtered reads start at minEventDataPointer with command
-        /// 0x70; LogNew starts at 0 with 0x71. Paging stops when the reply pointer stops changing.
+        /// 0x70; FromTripStart starts at 0 with 0x71. Paging stops when the reply pointer stops changing.
         /// </summary>
         private bool ReadEventLog(ProgressReporter pr, ushort minEventDataPointer, DECOSAllInOneLogFile logFile)
         {
@@ -784,7 +784,7 @@ namespace DDDorritor
             ushort currentDataPointer; 
             ushort nextDataPointer = minEventDataPointer;
 
-            if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogNew)
+            if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromTripStart)
             {
                 nextDataPointer = 0;
             }
@@ -810,7 +810,7 @@ namespace DDDorritor
             {
                 currentDataPointer = nextDataPointer;
                 m_txData.Clear();
-                if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogNew)
+                if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromTripStart)
                 {
                     m_txData.AddByte(0x71);
                 }
@@ -839,7 +839,7 @@ namespace DDDorritor
                         {
                             dataIsOk = false;
                         }
-                        else if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogAtDate)
+                        else if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromDate)
                         {
                             DateTime dt;
                             // A four-byte time heads each event entry. An entry dated on or after
@@ -928,7 +928,7 @@ namespace DDDorritor
             {
                 currentBlockNumber = lastBlockNumber;
                 m_txData.Clear();
-                if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogNew)
+                if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromTripStart)
                 {
                     // 0x53 asks for new data only and 0x52 for all data, chosen by the filter
                     // type. The date filter is not applied to PTI data.
@@ -994,7 +994,7 @@ namespace DDDorritor
             {
                 currentBlockNumber = lastBlockNumber;
                 m_txData.Clear();
-                if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogNew)
+                if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromTripStart)
                 {
                     m_txData.AddByte(0x53);
                 }
@@ -1064,7 +1064,7 @@ namespace DDDorritor
             {
                 currentBlockNumber = lastBlockNumber;
                 m_txData.Clear();
-                if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogNew)
+                if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromTripStart)
                 {
                     m_txData.AddByte(0x31);
                 }
@@ -1094,7 +1094,7 @@ namespace DDDorritor
                         {
                             dataIsOk = false;
                         }
-                        else if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogAtDate)
+                        else if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromDate)
                         {
                             DateTime dt;
                             // The compact year only spans 2000-2014, so entries outside that
@@ -1154,7 +1154,7 @@ namespace DDDorritor
             m_log.Info("ReadTripLog", "Reading Trip log v1...");
 
             const byte DOWNLOAD_TRIP_LOG_TYPE1 = 0x20;
-            if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogNew)
+            if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromTripStart)
             {
                 nextDataPointer = 0;
             }
@@ -1180,7 +1180,7 @@ namespace DDDorritor
             {
                 currentDataPointer = nextDataPointer;
                 m_txData.Clear();
-                if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogNew)
+                if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromTripStart)
                 {
                     m_txData.AddByte(0x21);
                 }
@@ -1206,7 +1206,7 @@ namespace DDDorritor
                         bool dataIsOk = false;
                         if (!IsRXDataEmpty(0xFF,BLOCK_TERM_CNT+(i*LOG_ENTRY_SIZE),LOG_ENTRY_SIZE))
                         {
-                            if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogAtDate)
+                            if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromDate)
                             {
                                 DateTime dt;
                                 byte utcYearAndMonthBits = m_rxData[BLOCK_TERM_CNT+(i*LOG_ENTRY_SIZE)];
@@ -1274,7 +1274,7 @@ namespace DDDorritor
             ushort currentDataPointer; 
             ushort nextDataPointer;
 
-            if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogNew)
+            if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromTripStart)
             {
                 nextDataPointer = 0;
             }
@@ -1286,8 +1286,9 @@ namespace DDDorritor
                 m_txData.AddByte(0x22); //CMD_TRIP3_LOG_DATA
                 m_txData.AddUShort(0);
                 m_txData.AddByte(IGNORE);
-                // This priming telegram uses the v1 reply size, and its result is ignored.
-                m_dataProtocol.SendAndReceiveTelegram(DOWNLOAD_TRIP_LOG,m_txData,m_rxData);
+                // This priming telegram uses the reply size of command 0x22 (v3), and its result
+                // is ignored.
+                m_dataProtocol.SendAndReceiveTelegram(DOWNLOAD_TRIP3_LOG,m_txData,m_rxData);
             }
             
             pr.SetMessage("Transferring trip log...");
@@ -1299,7 +1300,7 @@ namespace DDDorritor
             {
                 currentDataPointer = nextDataPointer;
                 m_txData.Clear();
-                if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogNew)
+                if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromTripStart)
                 {
                     m_txData.AddByte(0x23);
                 }
@@ -1328,7 +1329,7 @@ namespace DDDorritor
                         {
                             dataIsOk = false;
                         }
-                        else if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogAtDate)
+                        else if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromDate)
                         {
                             DateTime dt;
                             if(UnpackDateTimeFromRXData(BLOCK_TERM_CNT+(i*LOG_ENTRY_SIZE),out dt))
@@ -1394,7 +1395,7 @@ namespace DDDorritor
                 currentBlockNumber = lastBlockNumber;
 
                 m_txData.Clear();
-                if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogNew)
+                if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromTripStart)
                 {
                     m_txData.AddByte(0x11);
                 }
@@ -1443,7 +1444,7 @@ namespace DDDorritor
                 currentBlockNumber = lastBlockNumber;
 
                 m_txData.Clear();
-                if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogNew)
+                if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromTripStart)
                 {
                     m_txData.AddByte(0x13);
                 }
@@ -1491,7 +1492,7 @@ namespace DDDorritor
             {
                 currentBlockNumber = lastBlockNumber;
                 m_txData.Clear();
-                if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogNew)
+                if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromTripStart)
                 {
                     m_txData.AddByte(0x15);
                 }
@@ -1538,9 +1539,9 @@ namespace DDDorritor
             ushort minEventDataPointer = 0;
 
             // Reading only new log data?
-            if (logFile.Filter.Type == DeviceLogFilter.FilterType.LogNew)
+            if (logFile.Filter.Type == DeviceLogFilter.FilterType.FromTripStart)
             {
-                // LogNew needs no start pointers; each reader starts at 0 with its "new" command.
+                // FromTripStart needs no start pointers; each reader starts at 0 with its "new" command.
                 success = true;
             }
             else
@@ -1556,7 +1557,7 @@ namespace DDDorritor
                 DorritorControllerType controllerType;
                
                 // The type is read again here because a filtered run has already queried it, while
-                // a LogNew run has not.
+                // a FromTripStart run has not.
                 if (ReadContainerLog(pr, logFile) && ReadControllerType(out controllerType))
                 {
                     switch (controllerType)

@@ -17,7 +17,7 @@ namespace DDDorritorUI
     public static void ShowAutomaticOperationForm()
     {
       DeviceLogCollection logCollection = new DeviceLogCollection() ;
-      logCollection.Add(DeviceLogType.HistoryLog,DeviceLogFilter.FromTripStart) ;
+      logCollection.Add(DeviceLogType.AllInOneLog,DeviceLogFilter.FromTripStart) ;
       Forms.ShowTransferringLogsForm(DECOSModule.DeviceDriver,logCollection) ;
     }
 

@@ -156,7 +156,7 @@ namespace DDDorritorUI
     {
       string controllerTypeText = DECOSModule.DeviceDriver.GetControllerTypeText() ;
       string message = string.Format(FLASH_LOAD_INSTRUCTIONS_EXTENDED_FORMAT, FLASH_LOAD_INSTRUCTIONS, controllerTypeText) ;
-      Forms.ShowFlashLoadForm(DECOSModule.DeviceDriver,FLASH_LOAD_INSTRUCTIONS) ;
+      Forms.ShowFlashLoadForm(DECOSModule.DeviceDriver,message) ;
     }
 
     private System.ComponentModel.IContainer components ;

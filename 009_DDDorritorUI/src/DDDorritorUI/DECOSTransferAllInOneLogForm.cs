@@ -93,7 +93,7 @@ namespace DDDorritorUI
     private void btnFromTripStart_Click ( object sender , EventArgs e )
     {
       DeviceLogCollection logCollection = new DeviceLogCollection() ;
-      logCollection.Add(DeviceLogType.HistoryLog,DeviceLogFilter.FromTripStart) ;
+      logCollection.Add(DeviceLogType.AllInOneLog,DeviceLogFilter.FromTripStart) ;
       Forms.ShowTransferringLogsForm(DECOSModule.DeviceDriver,logCollection) ;
     }
 
@@ -105,7 +105,7 @@ namespace DDDorritorUI
       if ( Forms.ShowSelectDateForm("From date",out fromDate) )
       {
         DeviceLogCollection logCollection = new DeviceLogCollection() ;
-        logCollection.Add(DeviceLogType.HistoryLog,DeviceLogFilter.GetFromDate(fromDate)) ;
+        logCollection.Add(DeviceLogType.AllInOneLog,DeviceLogFilter.GetFromDate(fromDate)) ;
         Forms.ShowTransferringLogsForm(DECOSModule.DeviceDriver,logCollection) ;
       }
     }
@@ -114,7 +114,7 @@ namespace DDDorritorUI
     {
       DeviceLogCollection logCollection = new DeviceLogCollection() ;
       // The empty filter puts no start bound on the history log, so the whole log is requested.
-      logCollection.Add(DeviceLogType.HistoryLog,DeviceLogFilter.Empty) ;
+      logCollection.Add(DeviceLogType.AllInOneLog,DeviceLogFilter.Empty) ;
       Forms.ShowTransferringLogsForm(DECOSModule.DeviceDriver,logCollection) ;
     }
 

@@ -78,10 +78,10 @@ namespace DDSelveZa
 
             calibrationData = "";
             
-            // The ExhaustGas3 factor must be the very first byte for compatibility with
-            // previous-generation firmware. 128 marks the probe as absent.
-            if (corr.HasProbe(DeviceProbeNames.ExhaustGas3) == true)
-                calibrationData += Convert.ToChar(Header.CorrFactorToByte(corr.GetProbe(DeviceProbeNames.ExhaustGas3).Value));
+            // The CoreProbe factor (the fourth one) must be the very first byte for compatibility
+            // with previous-generation firmware. 128 marks the probe as absent.
+            if (corr.HasProbe(DeviceProbeNames.CoreProbe) == true)
+                calibrationData += Convert.ToChar(Header.CorrFactorToByte(corr.GetProbe(DeviceProbeNames.CoreProbe).Value));
             else
                 calibrationData += Convert.ToChar(128);
 
@@ -101,11 +101,12 @@ namespace DDSelveZa
 
             pr.IndicateProgress();
 
-            // Insert the calibration values, marking probes that are missing or out of range
-            InsertCalibrationValue(corr, DeviceProbeNames.ExhaustGas1, ref calibrationData);
-            InsertCalibrationValue(corr, DeviceProbeNames.ExhaustGas2, ref calibrationData);
-            InsertCalibrationValue(corr, DeviceProbeNames.EGTAmount, ref calibrationData);
-            InsertCalibrationValue(corr, DeviceProbeNames.ExhaustGas3, ref calibrationData);
+            // Insert the calibration values, marking probes that are missing or out of range. The names
+            // are the ones ReadCorrectionFactor stores the four factors under, in its order.
+            InsertCalibrationValue(corr, DeviceProbeNames.SupplyAir, ref calibrationData);
+            InsertCalibrationValue(corr, DeviceProbeNames.ReturnAir, ref calibrationData);
+            InsertCalibrationValue(corr, DeviceProbeNames.DefrostProbe, ref calibrationData);
+            InsertCalibrationValue(corr, DeviceProbeNames.CoreProbe, ref calibrationData);
 
             // Make sure we have at least 125 characters to avoid error in the file parser (PC application).
             calibrationData = calibrationData.PadRight(125, Convert.ToChar(0));
@@ -119,18 +120,18 @@ namespace DDSelveZa
 
         private void InsertCalibrationValue(CorrectionFactorInfo corrInfo, DeviceProbeNames name, ref string buffer)
         {
-            ValueStates currentState = ValueStates.TempOk;
+            ValueStates currentState = ValueStates.Valid;
 
             // Find out the probe exist or not
             if (corrInfo.HasProbe(name) == false)
-                currentState = ValueStates.ProbeNotFound;
+                currentState = ValueStates.Error;
 
             // Find out if it's in range or not
             float value = corrInfo.GetProbe(name).Value;        
-            // Values outside the open interval (-128, 128) are flagged ValueExceed. This overrides
-            // ProbeNotFound, because the check comes second.
+            // Values outside the open interval (-128, 128) are flagged OutOfRange. This overrides
+            // Error, because the check comes second.
             if (value <= -128.0f || value >= 128.0f)
-                currentState = ValueStates.ValueExceed;
+                currentState = ValueStates.OutOfRange;
 
             byte[] offsettedData = new byte[2] { 0, 0 };
             TempToOffsettetBytes(currentState, value, true, offsettedData, 0);

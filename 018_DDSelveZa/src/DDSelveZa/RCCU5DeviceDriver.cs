@@ -174,7 +174,7 @@ namespace DDSelveZa
 			{
 				// A new array is returned on each call, so changes by callers do not affect the
 				// driver.
-				return new[] { DeviceLogType.AllInOne };
+				return new[] { DeviceLogType.AllInOneLog };
 			}
 		}
 
@@ -191,7 +191,7 @@ namespace DDSelveZa
 			// with no result set.
 			switch (args.Log)
 			{
-				case DeviceLogType.AllInOne:
+				case DeviceLogType.AllInOneLog:
 					ReqImplReadAndSaveAllInOneLog(args);
 					break;
 			}
@@ -755,7 +755,7 @@ namespace DDSelveZa
 					containerID = null;
 				}
 				// Data.Add is used, so each key must not already be in args.Data when this runs.
-				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ContainerID, containerID);
+				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ContainerId, containerID);
 
 				pr.SetMessage("Reading container time...");
 				pr.IncrementStep();
@@ -773,7 +773,7 @@ namespace DDSelveZa
 				{
 					tripStart = DateTime.MinValue;
 				}
-				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.TripStart, tripStart);
+				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.Tripstart, tripStart);
 
 				pr.SetMessage("Reading controller ID...");
 				pr.IncrementStep();
@@ -782,7 +782,7 @@ namespace DDSelveZa
 				{
 					controllerID = null;
 				}
-				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ControllerID, controllerID);
+				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ControllerId, controllerID);
 
 				pr.SetMessage("Reading software version...");
 				pr.IncrementStep();

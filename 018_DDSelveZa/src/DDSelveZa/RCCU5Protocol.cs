@@ -317,8 +317,8 @@ namespace DDSelveZa
                 tempInfo = new ProbeTemperatureInfo();
                 // Probe temperatures are the four ushorts at payload offsets 9, 11, 13 and 15. The
                 // correction factors in the same reply sit at 1, 3, 5 and 7.
-                tempInfo.AddProbe(DeviceProbeNames.DischargeAirProbe, ConvertByteToTemperature(m_rxData.GetUShort(9),  float.NaN));
-                tempInfo.AddProbe(DeviceProbeNames.ReturnAirProbe, ConvertByteToTemperature(m_rxData.GetUShort(11), float.NaN));
+                tempInfo.AddProbe(DeviceProbeNames.SupplyAir, ConvertByteToTemperature(m_rxData.GetUShort(9),  float.NaN));
+                tempInfo.AddProbe(DeviceProbeNames.ReturnAir, ConvertByteToTemperature(m_rxData.GetUShort(11), float.NaN));
                 tempInfo.AddProbe(DeviceProbeNames.DefrostProbe, ConvertByteToTemperature(m_rxData.GetUShort(13), float.NaN));
                 tempInfo.AddProbe(DeviceProbeNames.CoreProbe, ConvertByteToTemperature(m_rxData.GetUShort(15), float.NaN));
                 return true;
@@ -363,8 +363,8 @@ namespace DDSelveZa
             if (m_dataProtocol.SendAndReceiveTelegram(READ_CORRECTION_FACTORS, m_txData, m_rxData))
             {
                 corrInfo = new CorrectionFactorInfo();
-                corrInfo.AddProbe(DeviceProbeNames.DischargeAirProbe, ConvertByteToTemperature(m_rxData.GetUShort(1), float.NaN));
-                corrInfo.AddProbe(DeviceProbeNames.ReturnAirProbe, ConvertByteToTemperature(m_rxData.GetUShort(3), float.NaN));
+                corrInfo.AddProbe(DeviceProbeNames.SupplyAir, ConvertByteToTemperature(m_rxData.GetUShort(1), float.NaN));
+                corrInfo.AddProbe(DeviceProbeNames.ReturnAir, ConvertByteToTemperature(m_rxData.GetUShort(3), float.NaN));
                 corrInfo.AddProbe(DeviceProbeNames.DefrostProbe, ConvertByteToTemperature(m_rxData.GetUShort(5), float.NaN));
                 corrInfo.AddProbe(DeviceProbeNames.CoreProbe, ConvertByteToTemperature(m_rxData.GetUShort(7), float.NaN));
                 return true;
@@ -441,22 +441,22 @@ namespace DDSelveZa
             DateTime dtTemp = DateTime.MinValue;
 
             m_txData.Clear();
-            // Mode byte: 0x01 newest, 0x02 full, 0x03 date range. Every mode adds 12 bytes, so the
-            // padding that follows keeps a fixed total length. Any other filter type adds nothing
-            // here, which shortens the payload by 12 bytes.
+            // Mode byte: 0x01 newest (trip start), 0x02 full (all), 0x03 date range (from date). Every
+            // mode adds 12 bytes, so the padding that follows keeps a fixed total length. Any other
+            // filter type adds nothing here, which shortens the payload by 12 bytes.
             switch (logFile.Filter.Type)
             {
-                case DeviceLogFilter.FilterType.Newest:
+                case DeviceLogFilter.FilterType.FromTripStart:
                     m_txData.AddByte(0x01);
                     m_txData.AddByte(0x00);
                     m_txData.AddBytes(new byte[10]);
                     break;
-                case DeviceLogFilter.FilterType.Full:
+                case DeviceLogFilter.FilterType.Empty:
                     m_txData.AddByte(0x02);
                     m_txData.AddByte(0x00);
                     m_txData.AddBytes(new byte[10]);
                     break;
-                case DeviceLogFilter.FilterType.ChartLimit:
+                case DeviceLogFilter.FilterType.FromDate:
                     m_txData.AddByte(0x03);
                     m_txData.AddByte(0x00);
                     dtTemp = logFile.Filter.FromDate;
