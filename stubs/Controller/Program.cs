@@ -43,6 +43,8 @@ namespace Controller
         {
             switch (name)
             {
+                case "ddselveza": return new RCCU5(switches);
+                case "dddorritor": return new DECOS(switches);
                 default:
                     return null;
             }

@@ -460,14 +460,15 @@ namespace DDSelveZa
                     m_txData.AddByte(0x03);
                     m_txData.AddByte(0x00);
                     dtTemp = logFile.Filter.FromDate;
-                    // The range runs from the filter's FromDate to the current local time, both as
-                    // two-digit-year date bytes with minute resolution.
+                    // The range runs from the filter's FromDate to the current UTC time (the
+                    // controller's clock is UTC), both as two-digit-year date bytes with minute
+                    // resolution.
                     m_txData.AddByte(Convert.ToByte(dtTemp.Year % 100));
                     m_txData.AddByte(Convert.ToByte(dtTemp.Month));
                     m_txData.AddByte(Convert.ToByte(dtTemp.Day));
                     m_txData.AddByte(Convert.ToByte(dtTemp.Hour));
                     m_txData.AddByte(Convert.ToByte(dtTemp.Minute));
-                    dtTemp = DateTime.Now;
+                    dtTemp = DateTime.UtcNow;
                     m_txData.AddByte(Convert.ToByte(dtTemp.Year % 100));
                     m_txData.AddByte(Convert.ToByte(dtTemp.Month));
                     m_txData.AddByte(Convert.ToByte(dtTemp.Day));
