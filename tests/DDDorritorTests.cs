@@ -1,34 +1,40 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
-using CommRS232;
+using System.Windows.Forms;
+using CommonUI;
 using DDCore;
-using DDDorritor;
+using DDDorritorUI;
 using Interfaces;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// The DECOS jobs against the stand-in (stubs/Controller/DECOS.cs, a DECOS IIIb) on COM54.
+    /// The DECOS jobs through the program's DECOSModule against the stand-in
+    /// (stubs/Controller/DECOS.cs, a DECOS IIIb) on COM54.
     /// </summary>
     public class DDDorritorTests
     {
         private const int Port = 54;
+        private static readonly DECOSModule Module = Jobs.Module<DECOSModule>();
 
-        private static DECOSDeviceDriver Connect(ConnectionStatus expected = ConnectionStatus.Connected)
+        /// <summary>
+        /// Connects the module and returns its driver as the form's interface T.
+        /// </summary>
+        private static T Connect<T>(ConnectionStatus expected = ConnectionStatus.Connected) where T : class
         {
-            DECOSDeviceDriver driver = new DECOSDeviceDriver();
-            Assert.Equal(expected, Jobs.Connect(driver, RS232CommChannel.GetInstance(Port)));
-            return driver;
+            Assert.Equal(expected, Jobs.Connect(Module, Port).ConnectionStatus);
+            return (T)(object)Jobs.DriverOf(Module);
         }
 
-        private static DeviceContainerIDEventArgs ReadContainerID(DECOSDeviceDriver driver)
+        private static DeviceContainerIDEventArgs ReadContainerID(IDeviceContainerID driver)
         {
             return Jobs.Await<DeviceContainerIDEventArgs>(h => driver.ContainerIDResponse += h, h => driver.ContainerIDResponse -= h, driver.ReadContainerID);
         }
 
-        private static DeviceFlashLoadEventArgs FlashLoad(DECOSDeviceDriver driver, params byte[] groups)
+        private static DeviceFlashLoadEventArgs FlashLoad(IDeviceFlashLoad driver, params byte[] groups)
         {
             string file = Path.Combine(Path.GetTempPath(), "decos-" + Guid.NewGuid().ToString("N") + ".prg");
             byte[] image = new byte[300];
@@ -55,7 +61,7 @@ namespace Tests
         {
             using (new StandIn("dddorritor", Port))
             {
-                DECOSDeviceDriver driver = Connect();
+                IDeviceLog driver = Connect<IDeviceLog>();
                 try
                 {
                     DeviceLogFilter[] filters = { DeviceLogFilter.FromTripStart, DeviceLogFilter.GetFromDate(DateTime.UtcNow.AddDays(-3)), DeviceLogFilter.Empty };
@@ -74,7 +80,7 @@ namespace Tests
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(Module);
                 }
             }
         }
@@ -84,7 +90,7 @@ namespace Tests
         {
             using (new StandIn("dddorritor", Port))
             {
-                DECOSDeviceDriver driver = Connect();
+                IDeviceContainerID driver = Connect<IDeviceContainerID>();
                 try
                 {
                     Func<string, DeviceContainerIDEventArgs> write = id => Jobs.Await<DeviceContainerIDEventArgs>(h => driver.ContainerIDResponse += h, h => driver.ContainerIDResponse -= h, () => driver.WriteContainerID(id));
@@ -95,7 +101,7 @@ namespace Tests
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(Module);
                 }
             }
         }
@@ -105,7 +111,7 @@ namespace Tests
         {
             using (new StandIn("dddorritor", Port))
             {
-                DECOSDeviceDriver driver = Connect();
+                IDeviceDateTime driver = Connect<IDeviceDateTime>();
                 try
                 {
                     DateTime set = new DateTime(2030, 11, 12, 13, 14, 0);
@@ -115,7 +121,7 @@ namespace Tests
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(Module);
                 }
             }
         }
@@ -128,7 +134,7 @@ namespace Tests
         {
             using (new StandIn("dddorritor", Port))
             {
-                DECOSDeviceDriver driver = Connect();
+                IDeviceProbeCalibration driver = Connect<IDeviceProbeCalibration>();
                 try
                 {
                     Func<Func<bool>, DeviceProbeCalibationEventArgs> job = request => Jobs.Await<DeviceProbeCalibationEventArgs>(h => driver.ProbeCalibrationResponse += h, h => driver.ProbeCalibrationResponse -= h, request);
@@ -148,7 +154,7 @@ namespace Tests
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(Module);
                 }
             }
         }
@@ -158,7 +164,7 @@ namespace Tests
         {
             using (new StandIn("dddorritor", Port))
             {
-                DECOSDeviceDriver driver = Connect();
+                IDeviceContainerInformation driver = Connect<IDeviceContainerInformation>();
                 try
                 {
                     DeviceContainerInformationEventArgs args = Jobs.Await<DeviceContainerInformationEventArgs>(h => driver.ContainerInformationResponse += h, h => driver.ContainerInformationResponse -= h, driver.ReadContainerInformation);
@@ -169,7 +175,7 @@ namespace Tests
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(Module);
                 }
             }
         }
@@ -184,17 +190,17 @@ namespace Tests
         {
             using (new StandIn("dddorritor", Port))
             {
-                DECOSDeviceDriver driver = Connect();
+                IDeviceFlashLoad driver = Connect<IDeviceFlashLoad>();
                 try
                 {
                     Assert.Equal(DeviceResult.Failed, FlashLoad(driver, 0x21, 0x22, 0x23).Result);
-                    Assert.Equal(DeviceResult.Success, ReadContainerID(driver).Result);
+                    Assert.Equal(DeviceResult.Success, ReadContainerID((IDeviceContainerID)driver).Result);
                     Assert.Equal(DeviceResult.Success, FlashLoad(driver, 0x21, 0x22).Result);
-                    Assert.Equal(DeviceResult.Success, ReadContainerID(driver).Result);
+                    Assert.Equal(DeviceResult.Success, ReadContainerID((IDeviceContainerID)driver).Result);
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(Module);
                 }
             }
         }
@@ -207,15 +213,59 @@ namespace Tests
         {
             using (new StandIn("dddorritor", Port, "--flashload"))
             {
-                DECOSDeviceDriver driver = Connect(ConnectionStatus.ConnectedFlashLoadMode);
+                IDeviceFlashLoad driver = Connect<IDeviceFlashLoad>(ConnectionStatus.ConnectedFlashLoadMode);
                 try
                 {
                     Assert.Equal(DeviceResult.Success, FlashLoad(driver, 0x21, 0x22).Result);
-                    Assert.Equal(DeviceResult.Success, ReadContainerID(driver).Result);
+                    Assert.Equal(DeviceResult.Success, ReadContainerID((IDeviceContainerID)driver).Result);
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(Module);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Manual Operation → Flash Load: the dialog's instructions name the connected type.
+        /// </summary>
+        [Fact]
+        public void FlashLoadDialogNamesTheControllerType()
+        {
+            using (new StandIn("dddorritor", Port))
+            {
+                Connect<IDeviceFlashLoad>();
+                try
+                {
+                    string instructions = null;
+                    int stage = 0;
+                    Ui.While(Module.ShowManualOperationForm, () =>
+                    {
+                        Form manual = Application.OpenForms.Cast<Form>().FirstOrDefault(f => Ui.Find<CustomButtonCtrl>(f, "btnFlashLoad") != null);
+                        Form flash = Ui.Open<FlashLoadForm>();
+                        if (stage == 0 && manual != null)
+                        {
+                            manual.BeginInvoke((Action)Ui.Find<CustomButtonCtrl>(manual, "btnFlashLoad").PerformClick);
+                            stage = 1;
+                        }
+                        else if (stage == 1 && flash != null)
+                        {
+                            instructions = string.Join("\n", flash.Controls.OfType<Label>().Select(l => l.Text));
+                            flash.Close();
+                            stage = 2;
+                        }
+                        else if (stage == 2 && flash == null)
+                        {
+                            manual.Close();
+                            return true;
+                        }
+                        return false;
+                    });
+                    Assert.Contains("Dorritor DECOS IIIb connected.", instructions);
+                }
+                finally
+                {
+                    Jobs.Disconnect(Module);
                 }
             }
         }

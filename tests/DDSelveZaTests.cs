@@ -1,27 +1,30 @@
 using System;
 using System.IO;
-using CommRS232;
-using DDSelveZa;
+using DDSelveZaUI;
 using Interfaces;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// The RCCU5 jobs against the stand-in (stubs/Controller/RCCU5.cs) on COM53.
+    /// The RCCU5 jobs through the program's RCCU5Module against the stand-in
+    /// (stubs/Controller/RCCU5.cs) on COM53.
     /// </summary>
     public class DDSelveZaTests
     {
         private const int Port = 53;
+        private static readonly RCCU5Module Module = Jobs.Module<RCCU5Module>();
 
-        private static RCCU5DeviceDriver Connect()
+        /// <summary>
+        /// Connects the module and returns its driver as the form's interface T.
+        /// </summary>
+        private static T Connect<T>() where T : class
         {
-            RCCU5DeviceDriver driver = new RCCU5DeviceDriver();
-            Assert.Equal(DDCore.ConnectionStatus.Connected, Jobs.Connect(driver, RS232CommChannel.GetInstance(Port)));
-            return driver;
+            Assert.Equal(DDCore.ConnectionStatus.Connected, Jobs.Connect(Module, Port).ConnectionStatus);
+            return (T)(object)Jobs.DriverOf(Module);
         }
 
-        private static DeviceLogEventArgs Transfer(RCCU5DeviceDriver driver, DeviceLogFilter filter)
+        private static DeviceLogEventArgs Transfer(IDeviceLog driver, DeviceLogFilter filter)
         {
             return Jobs.Await<DeviceLogEventArgs>(h => driver.LogResponse += h, h => driver.LogResponse -= h, () => driver.ReadAndSaveLog(DeviceLogType.AllInOneLog, filter));
         }
@@ -36,7 +39,7 @@ namespace Tests
         {
             using (new StandIn("ddselveza", Port))
             {
-                RCCU5DeviceDriver driver = Connect();
+                IDeviceLog driver = Connect<IDeviceLog>();
                 try
                 {
                     int[] days = { 6, 4, 15 };
@@ -54,7 +57,7 @@ namespace Tests
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(Module);
                 }
             }
         }
@@ -64,7 +67,7 @@ namespace Tests
         {
             using (new StandIn("ddselveza", Port))
             {
-                RCCU5DeviceDriver driver = Connect();
+                IDeviceContainerID driver = Connect<IDeviceContainerID>();
                 try
                 {
                     Func<bool, string, DeviceContainerIDEventArgs> job = (read, id) => Jobs.Await<DeviceContainerIDEventArgs>(h => driver.ContainerIDResponse += h, h => driver.ContainerIDResponse -= h, () => read ? driver.ReadContainerID() : driver.WriteContainerID(id));
@@ -75,7 +78,7 @@ namespace Tests
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(Module);
                 }
             }
         }
@@ -85,7 +88,7 @@ namespace Tests
         {
             using (new StandIn("ddselveza", Port))
             {
-                RCCU5DeviceDriver driver = Connect();
+                IDeviceDateTime driver = Connect<IDeviceDateTime>();
                 try
                 {
                     DateTime set = new DateTime(2031, 3, 4, 5, 6, 0);
@@ -95,7 +98,7 @@ namespace Tests
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(Module);
                 }
             }
         }
@@ -108,7 +111,7 @@ namespace Tests
         {
             using (new StandIn("ddselveza", Port))
             {
-                RCCU5DeviceDriver driver = Connect();
+                IDeviceProbeCalibration driver = Connect<IDeviceProbeCalibration>();
                 try
                 {
                     Func<Func<bool>, DeviceProbeCalibationEventArgs> job = request => Jobs.Await<DeviceProbeCalibationEventArgs>(h => driver.ProbeCalibrationResponse += h, h => driver.ProbeCalibrationResponse -= h, request);
@@ -127,7 +130,7 @@ namespace Tests
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(Module);
                 }
             }
         }
@@ -137,7 +140,7 @@ namespace Tests
         {
             using (new StandIn("ddselveza", Port))
             {
-                RCCU5DeviceDriver driver = Connect();
+                IDeviceContainerInformation driver = Connect<IDeviceContainerInformation>();
                 try
                 {
                     DeviceContainerInformationEventArgs args = Jobs.Await<DeviceContainerInformationEventArgs>(h => driver.ContainerInformationResponse += h, h => driver.ContainerInformationResponse -= h, driver.ReadContainerInformation);
@@ -151,7 +154,7 @@ namespace Tests
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(Module);
                 }
             }
         }
@@ -168,7 +171,7 @@ namespace Tests
             File.WriteAllBytes(file, image);
             using (new StandIn("ddselveza", Port, "--bootloader"))
             {
-                RCCU5DeviceDriver driver = Connect();
+                IDeviceFlashLoad driver = Connect<IDeviceFlashLoad>();
                 try
                 {
                     DeviceFlashLoadEventArgs args = Jobs.Await<DeviceFlashLoadEventArgs>(h => driver.FlashLoadResponse += h, h => driver.FlashLoadResponse -= h, () => driver.BeginFlashLoad(file, null));
@@ -176,7 +179,7 @@ namespace Tests
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(Module);
                     File.Delete(file);
                 }
             }
