@@ -262,9 +262,9 @@ namespace BELLETRO
         /// <inheritdoc></inheritdoc>
         public IList<DeviceLogType> SupportedLogTypes
         {
-            // Only Legacy is advertised, yet the request handler acts only on AllInOne; any other
-            // log type finishes without setting a result.
-            get { return new[]{DeviceLogType.Legacy}; }
+            // Only the all-in-one log is advertised, the one log the request handler acts on; any
+            // other log type finishes without setting a result.
+            get { return new[]{DeviceLogType.AllInOneLog}; }
         }
 
         /// <summary>
@@ -459,7 +459,7 @@ namespace BELLETRO
             CPProductInformation cpProductInfo = default(CPProductInformation);
             DateTime dt = default(DateTime);
 
-            if (m_cp2pSystem.ReadProductInformation(ref cpProductInfo) == true)
+            if (m_cp2pSystem.ReadProductInformation(out cpProductInfo) == true)
             {
                 m_log.Info("Connect", "#### PRODUCT INFORMATION INFO BEGIN ####");
                 m_log.Info("Connect", string.Format("Run mode.................: {0} (0x{1:X2})", cpProductInfo.RunMode, (byte)cpProductInfo.RunMode));
@@ -482,14 +482,14 @@ namespace BELLETRO
                 if (cpProductInfo.HardwareType == CPHardwareType.MP4000)
                 {
                     // In bootloader mode the application cannot answer clock requests, so Connect
-                    // returns early with BootLoader status.
-                    if (cpProductInfo.RunMode == CPRunMode.Bootloader)
+                    // returns early with the flash-load-mode status.
+                    if (cpProductInfo.RunMode == CPRunMode.BootLoader)
                     {
-                        status = ConnectionStatus.BootLoader;
+                        status = ConnectionStatus.ConnectedFlashLoadMode;
                         return;
                     }
                     CPRealTimeClockProtocol mp4000RTC = new CPRealTimeClockProtocol(m_cp2p);
-                    if (mp4000RTC.ReadRealTimeClock(ref dt) == true)
+                    if (mp4000RTC.ReadRealTimeClock(out dt) == true)
                     {
                         // Status is only changed if the product reply came from an MP4000 in
                         // application mode and the clock could be read; otherwise status keeps
@@ -593,7 +593,7 @@ namespace BELLETRO
                     if (this.m_mp4000Protocol.ReadContainerID(out containerID))
                     {
                         args.ContainerID = containerID;
-                        args.Result = DeviceResult.Succeeded;
+                        args.Result = DeviceResult.Success;
                         pr.SetFinalMessage("Container ID read.");
                         break;
                     }
@@ -628,7 +628,7 @@ namespace BELLETRO
                         if (success)
                         {
                             args.ContainerID = containerID;
-                            args.Result = DeviceResult.Succeeded;
+                            args.Result = DeviceResult.Success;
                             pr.SetFinalMessage("New container ID written.");
                             break;
                         }
@@ -650,10 +650,10 @@ namespace BELLETRO
                 {
                     pr.SetMessage(retries, RETRY_COUNT, "Reading date/time...", false);
                     pr.IncrementStep();
-                    if (mp4000RTC.ReadRealTimeClock(ref dt) == true)
+                    if (mp4000RTC.ReadRealTimeClock(out dt) == true)
                     {
                         args.DateTime = dt;
-                        args.Result = DeviceResult.Succeeded;
+                        args.Result = DeviceResult.Success;
                         pr.SetFinalMessage("Date/time read.");
                         break;
                     }
@@ -679,7 +679,7 @@ namespace BELLETRO
                     {
                         pr.SetMessage(retries, RETRY_COUNT, "Reading date/time...", false);
                         pr.IncrementStep();
-                        if ((success = mp4000RTC.ReadRealTimeClock(ref dtRead)) == true)
+                        if ((success = mp4000RTC.ReadRealTimeClock(out dtRead)) == true)
                         {
                             // Verification compares down to the hour only, so minutes and seconds
                             // that drift during the write round trip do not fail it.
@@ -698,7 +698,7 @@ namespace BELLETRO
                         if (success)
                         {
                             args.DateTime = dtWrite;
-                            args.Result = DeviceResult.Succeeded;
+                            args.Result = DeviceResult.Success;
                             pr.SetFinalMessage("New date/time written.");
                             break;
                         }
@@ -721,7 +721,7 @@ namespace BELLETRO
                     if (m_mp4000Protocol.ReadTripStart(out tripStart))
                     {
                         args.TripStart = tripStart;
-                        args.Result = DeviceResult.Succeeded;
+                        args.Result = DeviceResult.Success;
                         pr.SetFinalMessage("Trip start read.");
                         break;
                     }
@@ -747,7 +747,7 @@ namespace BELLETRO
                         if (m_mp4000Protocol.ReadTripStart(out tripStart))
                         {
                             args.TripStart = tripStart;
-                            args.Result = DeviceResult.Succeeded;
+                            args.Result = DeviceResult.Success;
                             pr.SetFinalMessage("Trip start activated.");
                             break;
                         }
@@ -761,7 +761,7 @@ namespace BELLETRO
             switch (args.Log)
             {
             // We only care about the all-in-one log.
-            case DeviceLogType.AllInOne:
+            case DeviceLogType.AllInOneLog:
                 ReqImplReadAndSaveAllInOneLog(args);
                 break;
             }
@@ -789,7 +789,7 @@ namespace BELLETRO
                 if (success)
                 {
                     pr.SetFinalMessage("Log transferred.");
-                    args.Result = DeviceResult.Succeeded;
+                    args.Result = DeviceResult.Success;
                     args.FileName = filename;
                 }
             }
@@ -817,7 +817,7 @@ namespace BELLETRO
         {
             if (m_mp4000Protocol.ReleaseCalibration())
             {
-                args.Result = DeviceResult.Succeeded;
+                args.Result = DeviceResult.Success;
             }
         }
 
@@ -843,7 +843,7 @@ namespace BELLETRO
 
                 args.ProbeTemperatureInfo = probeInfo;
                 args.ProbeCorrectionFactorInfo = cfInfo;
-                args.Result = DeviceResult.Succeeded;
+                args.Result = DeviceResult.Success;
             }
         }
 
@@ -863,7 +863,7 @@ namespace BELLETRO
                     {
                         args.ProbeTemperatureInfo = probeInfo;
                         args.ProbeCorrectionFactorInfo = cfInfo;
-                        args.Result = DeviceResult.Succeeded;
+                        args.Result = DeviceResult.Success;
                         pr.SetFinalMessage("Probes calibrated.");
                         break;
                     }
@@ -881,7 +881,7 @@ namespace BELLETRO
                 // controller should not be reflashed blindly.
                 if (mp4000FlashLoadProtocol.StartFlashLoad(pr, args.Filename))
                 {
-                    args.Result = DeviceResult.Succeeded;
+                    args.Result = DeviceResult.Success;
                 }
             }
         }
@@ -910,7 +910,7 @@ namespace BELLETRO
 				DateTime containerTime = default(DateTime);
 				// A failed clock read is stored as DateTime.MinValue; consumers must treat that
 				// value as "unavailable".
-				if (!mp4000RTC.ReadRealTimeClock(ref containerTime)) { containerTime = DateTime.MinValue; }
+				if (!mp4000RTC.ReadRealTimeClock(out containerTime)) { containerTime = DateTime.MinValue; }
 				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ContainerTime, containerTime);
 
 				//
@@ -920,7 +920,7 @@ namespace BELLETRO
 				pr.IncrementStep();
 				DateTime tripStart;
 				if (!m_mp4000Protocol.ReadTripStart(out tripStart)) { tripStart = DateTime.MinValue; }
-				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.TripStart, tripStart);
+				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.Tripstart, tripStart);
 
 				//
 				// SerialAndApplicationRelease (PI)
@@ -930,7 +930,7 @@ namespace BELLETRO
 				CPProductInformation cpProductInfo = default(CPProductInformation);
 				string serial;
 				string release;
-				if (!m_cp2pSystem.ReadProductInformation(ref cpProductInfo))
+				if (!m_cp2pSystem.ReadProductInformation(out cpProductInfo))
 				{
 					serial = null;
 					release = null;
@@ -940,8 +940,8 @@ namespace BELLETRO
 					serial = cpProductInfo.HardwareSerial;
 					release = cpProductInfo.ApplicationRelease;
 				}
-				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.HardwareSerial, serial);
-				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ApplicationRelease, release);
+				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ControllerId, serial);
+				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.SoftwareVersion, release);
 
 				//
 				// SerialAndUnitId
@@ -955,13 +955,13 @@ namespace BELLETRO
 					unitId = null;
 					unitSerial = null;
 				}
-				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.UnitSerialNo, unitSerial);
-				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.UnitId, unitId);				
+				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.TKSerialNumber, unitSerial);
+				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.TKUnitId, unitId);				
 
 				//
 				// Indicate done
 				//
-				args.Result = DeviceResult.Succeeded;
+				args.Result = DeviceResult.Success;
 				pr.SetFinalMessage("Container information read.");
 			}
         }

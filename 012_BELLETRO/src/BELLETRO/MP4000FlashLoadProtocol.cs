@@ -53,7 +53,7 @@ namespace BELLETRO
 			{
 				pr.SetMessage("Checking compatibility...");
 				pr.IndicateProgress();
-				if (m_systemProtocol.ReadProductInformation(ref pi))
+				if (m_systemProtocol.ReadProductInformation(out pi))
 				{
 					if (CheckCompatibility(pi))
 					{

@@ -366,17 +366,17 @@ namespace BELLETRO
 					corrInfo = new CorrectionFactorInfo();
 
 					tempInfo.AddProbe(DeviceProbeNames.Evaporator, ((float)m_rxData.GetShort(6)) / 100f);
-					tempInfo.AddProbe(DeviceProbeNames.Supply, ((float)m_rxData.GetShort(8)) / 100f);
-					tempInfo.AddProbe(DeviceProbeNames.Return, ((float)m_rxData.GetShort(10)) / 100f);
-					tempInfo.AddProbe(DeviceProbeNames.Ambient, ((float)m_rxData.GetShort(12)) / 100f);
+					tempInfo.AddProbe(DeviceProbeNames.SupplyAir, ((float)m_rxData.GetShort(8)) / 100f);
+					tempInfo.AddProbe(DeviceProbeNames.ReturnAir, ((float)m_rxData.GetShort(10)) / 100f);
+					tempInfo.AddProbe(DeviceProbeNames.AmbientAir, ((float)m_rxData.GetShort(12)) / 100f);
 
 					corrInfo.ProbeCorrectionFactorValueStep = 0.1f;
 					corrInfo.MinProbeCorrectionFactorValue = (float)(m_rxData.GetSignedByte(14) / 100f);
 					corrInfo.MaxProbeCorrectionFactorValue = (float)(m_rxData.GetSignedByte(15) / 100f);
 					corrInfo.AddProbe(DeviceProbeNames.Evaporator, (float)(m_rxData.GetSignedByte(16) / 100f));
-					corrInfo.AddProbe(DeviceProbeNames.Supply, (float)(m_rxData.GetSignedByte(17) / 100f));
-					corrInfo.AddProbe(DeviceProbeNames.Return, (float)(m_rxData.GetSignedByte(18) / 100f));
-					corrInfo.AddProbe(DeviceProbeNames.Ambient, (float)(m_rxData.GetSignedByte(19) / 100f));
+					corrInfo.AddProbe(DeviceProbeNames.SupplyAir, (float)(m_rxData.GetSignedByte(17) / 100f));
+					corrInfo.AddProbe(DeviceProbeNames.ReturnAir, (float)(m_rxData.GetSignedByte(18) / 100f));
+					corrInfo.AddProbe(DeviceProbeNames.AmbientAir, (float)(m_rxData.GetSignedByte(19) / 100f));
 
 					return true;
 				}

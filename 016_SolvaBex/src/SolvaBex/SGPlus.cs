@@ -438,6 +438,9 @@ namespace SolvaBex
                         return true;
                     }
 
+                    // A raw value below the state range is a valid reading, so the sensor is OK.
+                    sensorState = FuelLevelSensorStates.SENSOR_OK;
+
                     // 6 Unit  (0=l, 1=0.1l, 2=0.01l, 3=0.001l, 4=0.0001l, 5=0.1gal, 6=0.01gal)
                     switch (m_rxData[6])
                     {

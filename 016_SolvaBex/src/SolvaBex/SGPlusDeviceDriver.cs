@@ -239,7 +239,7 @@ namespace SolvaBex
                 // A new array is built on every call, so callers can change it without affecting
                 // the driver.
                 DeviceLogType[] types = new DeviceLogType[1];
-                types[0] = DeviceLogType.Event;
+                types[0] = DeviceLogType.EventLog;
                 return types;
             }
         }
@@ -593,11 +593,11 @@ namespace SolvaBex
                     if (productInformation.HardwareType == CPHardwareType.SGPlus)
                     {
                         // A controller answering from its boot loader has the right hardware but
-                        // no running application, so it is reported as Illegal and the retry loop
-                        // is left at once.
-                        if (productInformation.RunMode == CPRunMode.Boot) // Failure case 1
+                        // no running application, so it is reported as connected in flash-load
+                        // mode and the retry loop is left at once.
+                        if (productInformation.RunMode == CPRunMode.BootLoader) // Case 1: boot loader
                         {
-                            status = ConnectionStatus.Illegal;
+                            status = ConnectionStatus.ConnectedFlashLoadMode;
                             return;
                         }
 
@@ -920,7 +920,7 @@ namespace SolvaBex
         private void ReqImplReadAndSaveLog(DeviceLogEventArgs args)
         {
             // If log type is Event
-            if (args.Log == DeviceLogType.Event)
+            if (args.Log == DeviceLogType.EventLog)
             {
                 ReqImplReadAndSaveEventLog(args);
             }
@@ -1409,7 +1409,7 @@ namespace SolvaBex
                 // Every entry is added even when its read failed, with null or DateTime.MinValue
                 // standing in, so consumers must treat those values as "unknown" rather than as
                 // real data.
-                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.GensetID, gensetID);
+                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.GensetId, gensetID);
 
                 // Read container time
                 pr.SetMessage("Reading container time...");
@@ -1417,7 +1417,7 @@ namespace SolvaBex
                 DateTime dateTime;
                 if (!m_sgPlusProtocol.ReadDateTime(out dateTime))
                     dateTime = DateTime.MinValue;
-                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.Time, dateTime);
+                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ContainerTime, dateTime);
                 
                 // Read "tripstart" time
                 pr.SetMessage("Reading tripstart time...");
@@ -1435,7 +1435,7 @@ namespace SolvaBex
                     // 12:00 gives 06:00 the day before.
                     tripstartDateTime = DateTime.Now.AddHours(-hours);
                 }
-                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.TripStartTime, tripstartDateTime);
+                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.Tripstart, tripstartDateTime);
 
                 // Read version of application
                 pr.SetMessage("Reading production information...");
@@ -1446,14 +1446,14 @@ namespace SolvaBex
                     version = null;
                 else
                     version = productInformation.ApplicationRelease;
-                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.Version, version);
+                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.SoftwareVersion, version);
 
                 // Read Unit Serial
                 string unitSerial;
                 if (!m_sgPlusProtocol.ReadUnitSerial(out unitSerial))
                     unitSerial = null;
-                // The unit serial is reported in the FreeText slot of the container summary.
-                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.FreeText, unitSerial);
+                // The unit serial is reported in the TKSerialNumber slot of the container summary.
+                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.TKSerialNumber, unitSerial);
 
                 // Flag as success
                 args.Result = DeviceResult.Success;

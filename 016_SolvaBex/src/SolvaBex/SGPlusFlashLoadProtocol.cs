@@ -68,7 +68,7 @@ namespace SolvaBex
 						pr.IndicateProgress();
 						// A controller already in boot load mode, for example after an interrupted
 						// load, is not reset.
-						if (prodInfo.RunMode != CPRunMode.BootLoad)
+						if (prodInfo.RunMode != CPRunMode.BootLoader)
 						{
 							// Restart controller - This renders the controller incommunicado
 							if (ResetAndStartBootLoader(pr))
