@@ -43,6 +43,8 @@ namespace Controller
         {
             switch (name)
             {
+                case "belletro": return new MP4000(switches);
+                case "solvabex": return new SGPlus(switches);
                 default:
                     return null;
             }
