@@ -88,18 +88,18 @@ namespace Controller
                 m_unitSerial = Encoding.ASCII.GetString(request, 4, 10);
                 return Concat(head, new byte[] { 0x05 });
             }
+            if (sub == 0x0C && Is(request, 0x82, 0xA6, 0xF0, 0x0C, 0x00, 0x04))
+            {
+                // The current fuel level in 0.1 l (unit 1): 60 % of the tank, or "not applied"
+                // (7FFE) without a sensor.
+                int level = m_settings[0x08] != 0 ? m_settings[0x0C] * 6 : 0x7FFE;
+                return Concat(head, new byte[] { 0x0D, 0x00, 0x04 }, LowFirst(level, 2), new byte[] { 0x00, 0x01 });
+            }
             if (request.Length < 6 || !m_settings.ContainsKey(request[5]))
                 return null;
             byte number = request[5];
             if (sub == 0x0A)
                 return Concat(head, new byte[] { 0x0B, 0x00, number, request.Length > 6 ? request[6] : (byte)0 }, LowFirst(m_settings[number], 2));
-            if (sub == 0x0C && number == 0x04)
-            {
-                // The current fuel level in 0.1 l (unit 1): 60 % of the tank, or "not applied"
-                // (7FFE) without a sensor.
-                int level = m_settings[0x08] != 0 ? m_settings[0x0C] * 6 : 0x7FFE;
-                return Concat(head, new byte[] { 0x0D, 0x00, number }, LowFirst(level, 2), new byte[] { 0x00, 0x01 });
-            }
             if (sub == 0x08 && request.Length > 7)
             {
                 m_settings[number] = request[7] | (request.Length > 8 ? request[8] << 8 : 0);
