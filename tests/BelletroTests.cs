@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using BELLETRO;
-using CommRS232;
 using DDCore;
 using Interfaces;
 using Util;
@@ -20,15 +19,15 @@ namespace Tests
         {
             using (new StandIn("belletro", Port, switches))
             {
-                MP4000DeviceDriver drv = new MP4000DeviceDriver();
-                Assert.Equal(expected, Jobs.Connect(drv, RS232CommChannel.GetInstance(Port)));
+                BELLETROUI.Module module = Jobs.Module<BELLETROUI.Module>();
+                Assert.Equal(expected, Jobs.Connect(module, Port).ConnectionStatus);
                 try
                 {
-                    job(drv);
+                    job((MP4000DeviceDriver)Jobs.DriverOf(module));
                 }
                 finally
                 {
-                    Jobs.Disconnect(drv);
+                    Jobs.Disconnect(module);
                 }
             }
         }
@@ -56,8 +55,23 @@ namespace Tests
         {
             WithController(drv =>
             {
-                Assert.False(drv.SupportFlashLoad);
                 TransferLog(drv);
+                string shown = null;
+                MsgBox.ShowMsgBoxEventHandler handler = e => { shown = e.Text; return MsgBoxResult.OK; };
+                MsgBox.GetInstance().ShowMsgBox += handler;
+                try
+                {
+                    using (BELLETROUI.ManualOperationForm form = new BELLETROUI.ManualOperationForm())
+                    {
+                        form.Show();
+                        Ui.Find<CommonUI.CustomButtonCtrl>(form, "btnFlashLoad").PerformClick();
+                    }
+                }
+                finally
+                {
+                    MsgBox.GetInstance().ShowMsgBox -= handler;
+                }
+                Assert.Contains("Use SD card", shown);
             }, ConnectionStatus.Connected, "--old-release");
         }
 

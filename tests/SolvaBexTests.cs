@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
-using CommRS232;
+using System.Windows.Forms;
 using DDCore;
 using Interfaces;
 using SolvaBex;
@@ -22,15 +22,15 @@ namespace Tests
         {
             using (new StandIn("solvabex", Port, switches))
             {
-                SGPlusDeviceDriver drv = new SGPlusDeviceDriver();
-                Assert.Equal(expected, Jobs.Connect(drv, RS232CommChannel.GetInstance(Port)));
+                SolvaBexUI.Module module = Jobs.Module<SolvaBexUI.Module>();
+                Assert.Equal(expected, Jobs.Connect(module, Port).ConnectionStatus);
                 try
                 {
-                    job(drv);
+                    job((SGPlusDeviceDriver)Jobs.DriverOf(module));
                 }
                 finally
                 {
-                    Jobs.Disconnect(drv);
+                    Jobs.Disconnect(module);
                 }
             }
         }
@@ -117,6 +117,39 @@ namespace Tests
                 Assert.Equal(new object[] { DeviceResult.Success, false, true }, new object[] { set.Result, set.FuelLevelSensorPresent, set.ThrottleSolenoidPresent });
                 Assert.True(options(drv.ReadOptions).ThrottleSolenoidPresent);
                 Assert.Equal(FuelLevelSensorStates.SENSOR_N_A, fuel(drv.ReadFuelInformation).CurrentFuelLevelSensorState);
+            });
+        }
+
+        [Fact]
+        public void TheLowFuelWarningLevelFormRefusesALevelNotBelowTheTankSize()
+        {
+            WithController(drv =>
+            {
+                string shown = null;
+                MsgBox.ShowMsgBoxEventHandler handler = e => { shown = e.Text; return MsgBoxResult.OK; };
+                MsgBox.GetInstance().ShowMsgBox += handler;
+                try
+                {
+                    using (SolvaBexUI.LowFuelWarningLevelForm form = new SolvaBexUI.LowFuelWarningLevelForm())
+                    {
+                        Ui.While(() => form.ShowDialog(), () =>
+                        {
+                            CommonUI.CustomButtonCtrl apply = Ui.Find<CommonUI.CustomButtonCtrl>(form, "btnApply");
+                            if (!apply.Enabled)
+                                return false;
+                            Ui.Find<TextBox>(form, "tbNewLowFuelWarningLevel").Text = "125";
+                            apply.PerformClick();
+                            form.Close();
+                            return true;
+                        });
+                    }
+                }
+                finally
+                {
+                    MsgBox.GetInstance().ShowMsgBox -= handler;
+                }
+                Assert.Contains("less than the fuel tank size 125", shown);
+                Assert.Equal((ushort)20, Jobs.Await<SGPlusDeviceFuelEventArgs>(h => drv.FuelInformationResponse += h, h => drv.FuelInformationResponse -= h, drv.ReadFuelInformation).LowFuelWarningLevel);
             });
         }
 

@@ -1,5 +1,4 @@
 using SolvaBex;
-using MTDevice;
 using CommonUI;
 using Interfaces;
 

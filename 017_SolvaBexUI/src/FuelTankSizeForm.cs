@@ -133,13 +133,13 @@ namespace SolvaBexUI
 			{
 				// The fuel level is shown only when a sensor is present and readable; otherwise
 				// only the tank size is shown.
-				if (e.FuelLevelSensorPresent && (e.CurrentFuelLevelSensorState != FuelLevelSensorStates.NotReadable))
+				if (e.FuelLevelSensorPresent && (e.CurrentFuelLevelSensorState != FuelLevelSensorStates.NOT_READABLE))
 				{
 					this.lblCurrentTxt.Text = "Current fuel tank size / fuel level:";
 
 					string strFuelLevel = e.CurrentFuelLevel + " gallons";
-					// Any state other than Normal replaces the numeric level with a state text.
-					if (e.CurrentFuelLevelSensorState != FuelLevelSensorStates.Normal)
+					// Any state other than SENSOR_OK replaces the numeric level with a state text.
+					if (e.CurrentFuelLevelSensorState != FuelLevelSensorStates.SENSOR_OK)
 						strFuelLevel = this.FuelLevelSensorStateTexts(e.CurrentFuelLevelSensorState);
 
 					this.lblCurrent.Text = string.Format("{0} / {1}", e.FuelTankSize, strFuelLevel);
@@ -206,25 +206,25 @@ namespace SolvaBexUI
 		{
 			switch (state)
 			{
-				case FuelLevelSensorStates.NotReadable:
+				case FuelLevelSensorStates.NOT_READABLE:
 					return "Not readable";
-				case FuelLevelSensorStates.Init:
+				case FuelLevelSensorStates.SENSOR_INIT:
 					return "Sensor init";
-				case FuelLevelSensorStates.NotApplied:
+				case FuelLevelSensorStates.SENSOR_N_A:
 					return "Sensor not applied";
-				case FuelLevelSensorStates.Error:
+				case FuelLevelSensorStates.SENSOR_ERROR:
 					return "Sensor error";
-				case FuelLevelSensorStates.Open:
+				case FuelLevelSensorStates.SENSOR_OPEN:
 					return "Sensor open";
-				case FuelLevelSensorStates.Short:
+				case FuelLevelSensorStates.SENSOR_SHORT:
 					return "Sensor short";
-				case FuelLevelSensorStates.AboveMax:
+				case FuelLevelSensorStates.SENSOR_ABOVE:
 					return "Sensor above max";
-				case FuelLevelSensorStates.BelowMin:
+				case FuelLevelSensorStates.SENSOR_BELOW:
 					return "Sensor below min";
-				case FuelLevelSensorStates.ValueAboveMax:
+				case FuelLevelSensorStates.SENSOR_ABOVE_MAX_VALUE:
 					return "Sensor value above max";
-				// Unlisted states, including Normal, give an empty text.
+				// Unlisted states, including SENSOR_OK, give an empty text.
 				default:
 					return string.Empty;
 			}

@@ -13,8 +13,8 @@ namespace BELLETROUI {
 
 		public static void ShowAutomaticOperationForm() {
 			var deviceLogs = new DeviceLogCollection();
-            // Only trend logs from trip start are requested; other log types are not transferred.
-            deviceLogs.Add(DeviceLogType.Trends, DeviceLogFilter.FromTripStart);
+            // Only the all-in-one log from trip start is requested; other log types are not transferred.
+            deviceLogs.Add(DeviceLogType.AllInOneLog, DeviceLogFilter.FromTripStart);
 			CommonUI.Forms.ShowTransferringLogsForm(Module.DeviceDriver, deviceLogs);
 		}
 

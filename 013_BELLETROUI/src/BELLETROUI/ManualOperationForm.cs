@@ -159,7 +159,7 @@ namespace BELLETROUI {
         }
 
 		/// <summary>
-		/// Opens the transfer of trend logs from trip start, the same path as automatic operation.
+		/// Opens the transfer of the all-in-one log from trip start, the same path as automatic operation.
 		/// </summary>
 		private void btnTransferLogs_Click(object sender, System.EventArgs e) {
 			Forms.ShowAutomaticOperationForm();
