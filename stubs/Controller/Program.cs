@@ -45,6 +45,8 @@ namespace Controller
             {
                 case "ddselveza": return new RCCU5(switches);
                 case "dddorritor": return new DECOS(switches);
+                case "belletro": return new MP4000(switches);
+                case "solvabex": return new SGPlus(switches);
                 default:
                     return null;
             }
