@@ -94,6 +94,58 @@ namespace Tests
                     });
                 }
                 Assert.Equal(new[] { "Connect To Controller", "Connect To Controller", "System Settings", "Log" }, opened);
+
+                // The connect form stays subscribed to the modules, which later tests connect.
+                foreach (Common.DeviceDriverModule module in DeviceDriverModuleManager.GetInstance().Modules)
+                    module.ConnectResult -= menu.ConnectForm.m_module_ConnectResult;
+                menu.ConnectForm.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ConnectWithNoControllerOnTheLineFailsAndLeavesTheFormUsable()
+        {
+            int port = Common.SystemSettings.COMPort;
+            List<string> messages = new List<string>();
+            MsgBox.ShowMsgBoxEventHandler answer = e => { lock (messages) messages.Add(e.Text); return MsgBoxResult.OK; };
+            MsgBox.GetInstance().ShowMsgBox += answer;
+            ConnectToControllerForm form = new ConnectToControllerForm();
+            try
+            {
+                using (new SerialLine(60))
+                {
+                    Common.SystemSettings.COMPort = 60;
+                    bool connecting = false, usable = false;
+                    Ui.While(() => form.ShowDialog(false), () =>
+                    {
+                        if (!connecting)
+                        {
+                            ListBox list = Ui.Find<ListBox>(form, "lbControllerType");
+                            list.SelectedIndex = list.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Thermo King MP-4000");
+                            Ui.Find<CustomButtonCtrl>(form, "btnConnect").PerformClick();
+                            connecting = true;
+                            return false;
+                        }
+                        lock (messages)
+                        {
+                            if (messages.Count == 0)
+                                return false;
+                        }
+                        usable = Ui.Find<CustomButtonCtrl>(form, "btnConnect").Enabled && Ui.Find<ListBox>(form, "lbControllerType").Visible;
+                        form.Close();
+                        return true;
+                    });
+                    Assert.True(usable);
+                    Assert.StartsWith("Failed to connect to the controller.", messages.Single());
+                }
+            }
+            finally
+            {
+                foreach (Common.DeviceDriverModule module in DeviceDriverModuleManager.GetInstance().Modules)
+                    module.ConnectResult -= form.m_module_ConnectResult;
+                form.Dispose();
+                MsgBox.GetInstance().ShowMsgBox -= answer;
+                Common.SystemSettings.COMPort = port;
             }
         }
 

@@ -31,7 +31,7 @@ namespace LogManIIPCApp
 		/// The one connect form: it subscribes to the modules on its first showing and stays
 		/// subscribed, so it is made once and shown again.
 		/// </summary>
-		private ConnectToControllerForm ConnectForm
+		internal ConnectToControllerForm ConnectForm
 		{
 			get
 			{
