@@ -45,6 +45,10 @@ namespace Controller
             {
                 case "ddmmcciiia": return new Iiia();
                 case "syteto": return new Mlx(switches);
+                case "ddselveza": return new RCCU5(switches);
+                case "dddorritor": return new DECOS(switches);
+                case "belletro": return new MP4000(switches);
+                case "solvabex": return new SGPlus(switches);
                 default:
                     return null;
             }
