@@ -503,7 +503,7 @@ namespace DDMPXXXX {
                     info.AddProbe(DeviceProbeNames.Evaporator,
                         ProbeConvertByteToTemperature(m_rxTlg[3], 0.0F) * -1);
                     if (m_rxTlg[0] == 7) {
-                        info.AddProbe(DeviceProbeNames.Ambient,
+                        info.AddProbe(DeviceProbeNames.AmbientAir,
                             ProbeConvertByteToTemperature(m_rxTlg[4], 0.0F) * -1);
                     }
                     return true;
@@ -558,11 +558,11 @@ namespace DDMPXXXX {
             probe = info.GetProbe(DeviceProbeNames.Evaporator);
             m_txTlg.AddByte(ProbeConvertTemperatureToByte(info, probe.Value * -1, 0.0F));
 
-            // Only the new command carries the ambient byte. GetProbe must return an Ambient entry
+            // Only the new command carries the ambient byte. GetProbe must return an AmbientAir entry
             // here, so info should come from ReadCorrectionFactor on the same device.
             if (commandByte == CMD_SET_CORRECTION_FACTOR)
             {
-                probe = info.GetProbe(DeviceProbeNames.Ambient);
+                probe = info.GetProbe(DeviceProbeNames.AmbientAir);
                 m_txTlg.AddByte(ProbeConvertTemperatureToByte(info, probe.Value * -1, 0.0F));
             }
 
@@ -616,7 +616,7 @@ namespace DDMPXXXX {
                         ConvertShortToTemperatureFPTen((m_rxTlg[5] << 8) + m_rxTlg[6], 
                             float.NaN));
                     if (m_rxTlg[0] == 12) {
-                        tempInfo.AddProbe(DeviceProbeNames.Ambient,
+                        tempInfo.AddProbe(DeviceProbeNames.AmbientAir,
                             ConvertShortToTemperatureFPTen((m_rxTlg[7] << 8) + m_rxTlg[8], 
                                 float.NaN));
                     }

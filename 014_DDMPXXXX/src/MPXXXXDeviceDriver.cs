@@ -122,7 +122,7 @@ namespace DDMPXXXX
                     if (m_flashLoadProtocol.IsConnected())
                     {
                         m_log.Info("Connect", "MP-XXXX connected in flash load mode");
-                        status = DDCore.ConnectionStatus.Connected_FlashLoadMode;
+                        status = DDCore.ConnectionStatus.ConnectedFlashLoadMode;
                     }
                 }
             }
@@ -210,15 +210,15 @@ namespace DDMPXXXX
                 {
                     switch (args.Log)
                     {
-                        case DeviceLogType.Temperature:
+                        case DeviceLogType.TemperatureLog:
                             ReqImplReadAndSaveTemperatureLog(args);
                             break;
 
-                        case DeviceLogType.Event:
+                        case DeviceLogType.EventLog:
                             ReqImplReadAndSaveEventLog(args);
                             break;
 
-                        case DeviceLogType.PTI:
+                        case DeviceLogType.PTILog:
                             ReqImplReadAndSavePTILog(args);
                             break;
                     }
@@ -672,9 +672,8 @@ namespace DDMPXXXX
 
                                 if ((success = m_protocol.ReadReeferUnitComment(out readBackReeferUnitComment, out maxReeferUnitCommentLength)))
                                 {
-                                    // This compares the comment with itself, so any successful
-                                    // read-back counts as success.
-                                    success = reeferUnitComment.Equals(reeferUnitComment);
+                                    // The comment as stored must come back from the controller.
+                                    success = reeferUnitComment.Equals(readBackReeferUnitComment);
                                 }
                                 if (success)
                                 {
@@ -770,7 +769,7 @@ namespace DDMPXXXX
                         case ProbeCalibrationRequestType.ResetCalibration:
                             ReqImplResetCalibration(args);
                             break;
-                        case ProbeCalibrationRequestType.ReadCalibration:
+                        case ProbeCalibrationRequestType.ReadCalibrationInfo:
                             ReqImplReadProbeCalibrationInfo(args);
                             break;
                         case ProbeCalibrationRequestType.CalibrateProbes:
@@ -935,19 +934,19 @@ namespace DDMPXXXX
                 pr.IncrementStep();
                 string containerID;
                 if (!m_protocol.ReadContainerID(out containerID)) containerID = null;
-                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ContainerNumber, containerID);
+                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ContainerId, containerID);
 
                 pr.SetMessage("Reading container time...");
                 pr.IncrementStep();
                 DateTime containerDateTime;
                 if (!m_protocol.ReadDateTime(out containerDateTime)) containerDateTime = DateTime.MinValue;
-                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.DateTime, containerDateTime);
+                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ContainerTime, containerDateTime);
 
                 pr.SetMessage("Reading tripstart time...");
                 pr.IncrementStep();
                 DateTime tripStart;
                 if (!m_protocol.ReadTripStart(out tripStart)) tripStart = DateTime.MinValue;
-                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.TripStart, tripStart);
+                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.Tripstart, tripStart);
 
                 pr.SetMessage("Reading software version...");
                 pr.IncrementStep();
@@ -971,9 +970,9 @@ namespace DDMPXXXX
                     // bytes, which is 94 + 12. A shorter block gives null.
                     id = data.Length >= 106 ? Encoding.ASCII.GetString(data, 94, 12).Trim('\0') : null;
                 }
-                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ControllerUnitId, serial);
-                // The 12-byte field from offset 94 is stored under the GeneratorSetHours key.
-                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.GeneratorSetHours, id);
+                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.TKSerialNumber, serial);
+                // The 12-byte field from offset 94 is the unit id.
+                args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.TKUnitId, id);
                 args.Result = DeviceResult.Success;
                 pr.SetFinalMessage("Container information read.");
             }

@@ -45,9 +45,9 @@ namespace DDMPXXXX
             get
             {
                 return new DeviceLogType[] { 
-                    DeviceLogType.Temperature, 
-                    DeviceLogType.Event, 
-                    DeviceLogType.PTI
+                    DeviceLogType.TemperatureLog, 
+                    DeviceLogType.EventLog, 
+                    DeviceLogType.PTILog
                 };
             }
         }
@@ -249,7 +249,7 @@ namespace DDMPXXXX
         public bool ReadCalibrationInfo()
         {
             return AddRequest(RequestType.ProbeCalibration, m_ProbeCalibrationResponse,
-                new DeviceProbeCalibationEventArgs(DeviceRequestType.Read, ProbeCalibrationRequestType.ReadCalibration));
+                new DeviceProbeCalibationEventArgs(DeviceRequestType.Read, ProbeCalibrationRequestType.ReadCalibrationInfo));
         }
 
         /// <summary>
