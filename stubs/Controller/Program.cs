@@ -43,6 +43,7 @@ namespace Controller
         {
             switch (name)
             {
+                case "ddmpxxxx": return new MPXXXX(switches);
                 default:
                     return null;
             }
