@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
-using CommRS232;
+using System.Windows.Forms;
+using CommonUI;
 using DDCore;
-using DDMPXXXX;
+using DDMPXXXXUI;
 using Interfaces;
 using Xunit;
 using Info = Interfaces.DeviceContainerInformationEventArgs.ContainerInformation;
@@ -18,35 +21,54 @@ namespace Tests
         private const int Port = 57;
 
         /// <summary>
-        /// Connects a driver to the stand-in started with switches, runs job, disconnects.
+        /// Connects the program's MP-XXXX module to the stand-in started with switches, runs job
+        /// on the module's driver, disconnects.
         /// </summary>
-        private static void Connected(ConnectionStatus expected, Action<MPXXXXDeviceDriver> job, params string[] switches)
+        private static void Connected(ConnectionStatus expected, Action<DeviceDriver> job, params string[] switches)
         {
             using (new StandIn("ddmpxxxx", Port, switches))
             {
-                MPXXXXDeviceDriver driver = new MPXXXXDeviceDriver();
-                Assert.Equal(expected, Jobs.Connect(driver, RS232CommChannel.GetInstance(Port)));
+                Module module = Jobs.Module<Module>();
+                Assert.Equal(expected, Jobs.Connect(module, Port).ConnectionStatus);
                 try
                 {
-                    job(driver);
+                    job(Jobs.DriverOf(module));
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(module);
                 }
             }
         }
 
-        private static void Connected(Action<MPXXXXDeviceDriver> job)
+        private static void Connected(Action<DeviceDriver> job)
         {
             Connected(ConnectionStatus.Connected, job);
         }
 
         [Fact]
+        public void AutomaticOperationSavesTheEventTemperatureAndPTILogs()
+        {
+            List<string> results = null;
+            Connected(d => Ui.While(Jobs.Module<Module>().ShowAutomaticOperationForm, () =>
+            {
+                Form form = Ui.Open<Form>();
+                CustomButtonCtrl close = form == null ? null : Ui.Find<CustomButtonCtrl>(form, "Close");
+                if (close == null || !close.Enabled)
+                    return false;
+                results = Ui.Find<ListBox>(form, "lbResults").Items.Cast<string>().ToList();
+                close.PerformClick();
+                return true;
+            }));
+            Assert.Equal(new[] { "Event Log: saved EMPXU123.456 (MPXU1234567)", "Temperature Log: saved TMPXU123.456 (MPXU1234567)", "PTILog: saved PMPXU123.456 (MPXU1234567)", "Done." }, results);
+        }
+
+        [Fact]
         public void ContainerIdIsWrittenAndReadBackAndAWrongLengthFails()
         {
-            Connected(d =>
+            Connected(driver =>
             {
+                IDeviceContainerID d = (IDeviceContainerID)driver;
                 Func<Func<bool>, DeviceContainerIDEventArgs> run = r => Jobs.Await<DeviceContainerIDEventArgs>(h => d.ContainerIDResponse += h, h => d.ContainerIDResponse -= h, r);
                 Assert.Equal("MPXU1234567", run(d.ReadContainerID).ContainerID);
                 Assert.Equal(DeviceResult.Success, run(() => d.WriteContainerID("ABCU7654321")).Result);
@@ -59,8 +81,9 @@ namespace Tests
         [Fact]
         public void ContainerTimeIsSetAndReadBack()
         {
-            Connected(d =>
+            Connected(driver =>
             {
+                IDeviceDateTime d = (IDeviceDateTime)driver;
                 Func<Func<bool>, DeviceDateTimeEventArgs> run = r => Jobs.Await<DeviceDateTimeEventArgs>(h => d.DateTimeResponse += h, h => d.DateTimeResponse -= h, r);
                 Assert.InRange((run(d.ReadDateTime).DateTime - DateTime.UtcNow).TotalMinutes, -2, 1);
                 DateTime set = new DateTime(2031, 7, 14, 9, 41, 30);
@@ -72,8 +95,9 @@ namespace Tests
         [Fact]
         public void TripStartIsWrittenAndReadBack()
         {
-            Connected(d =>
+            Connected(driver =>
             {
+                IDeviceTripStart d = (IDeviceTripStart)driver;
                 Func<Func<bool>, DeviceTripStartEventArgs> run = r => Jobs.Await<DeviceTripStartEventArgs>(h => d.TripStartResponse += h, h => d.TripStartResponse -= h, r);
                 DateTime set = new DateTime(2030, 2, 3, 4, 5, 0);
                 Assert.Equal(DeviceResult.Success, run(() => d.WriteTripStart(set)).Result);
@@ -84,26 +108,29 @@ namespace Tests
         [Fact]
         public void PortsAndReeferUnitCommentAreWrittenAndReadBackAndACommentNotStoredAsTypedFails()
         {
-            Connected(d =>
+            Connected(driver =>
             {
-                Func<Func<bool>, DevicePortOfLoadDischargeEventArgs> ports = r => Jobs.Await<DevicePortOfLoadDischargeEventArgs>(h => d.PortOfLoadDischargeResponse += h, h => d.PortOfLoadDischargeResponse -= h, r);
-                Func<Func<bool>, DeviceReeferUnitCommentEventArgs> comment = r => Jobs.Await<DeviceReeferUnitCommentEventArgs>(h => d.ReeferUnitCommentResponse += h, h => d.ReeferUnitCommentResponse -= h, r);
-                Assert.Equal(DeviceResult.Success, ports(() => d.WritePortOfLoadDischarge("nlr", "SGP")).Result);
-                Assert.Equal(DeviceResult.Success, comment(() => d.WriteReeferUnitComment("Bananas")).Result);
-                DevicePortOfLoadDischargeEventArgs read = ports(d.ReadPortOfLoadDischarge);
+                IDevicePortOfLoadDischarge p = (IDevicePortOfLoadDischarge)driver;
+                IDeviceReeferUnitComment c = (IDeviceReeferUnitComment)driver;
+                Func<Func<bool>, DevicePortOfLoadDischargeEventArgs> ports = r => Jobs.Await<DevicePortOfLoadDischargeEventArgs>(h => p.PortOfLoadDischargeResponse += h, h => p.PortOfLoadDischargeResponse -= h, r);
+                Func<Func<bool>, DeviceReeferUnitCommentEventArgs> comment = r => Jobs.Await<DeviceReeferUnitCommentEventArgs>(h => c.ReeferUnitCommentResponse += h, h => c.ReeferUnitCommentResponse -= h, r);
+                Assert.Equal(DeviceResult.Success, ports(() => p.WritePortOfLoadDischarge("nlr", "SGP")).Result);
+                Assert.Equal(DeviceResult.Success, comment(() => c.WriteReeferUnitComment("Bananas")).Result);
+                DevicePortOfLoadDischargeEventArgs read = ports(p.ReadPortOfLoadDischarge);
                 Assert.Equal("NLR", read.PortOfLoad);
                 Assert.Equal("SGP", read.PortOfDischarge);
-                Assert.Equal("Bananas", comment(d.ReadReeferUnitComment).ReeferUnitComment);
+                Assert.Equal("Bananas", comment(c.ReadReeferUnitComment).ReeferUnitComment);
                 // The line carries ASCII only: the controller keeps "K?hlgut", which must not count as written.
-                Assert.Equal(DeviceResult.Failed, comment(() => d.WriteReeferUnitComment("Kühlgut")).Result);
+                Assert.Equal(DeviceResult.Failed, comment(() => c.WriteReeferUnitComment("Kühlgut")).Result);
             });
         }
 
         [Fact]
         public void CorrectionFactorsAreWrittenAndReadBack()
         {
-            Connected(d =>
+            Connected(driver =>
             {
+                IDeviceCorrectionFactor d = (IDeviceCorrectionFactor)driver;
                 Func<Func<bool>, DeviceCorrectionFactorEventArgs> run = r => Jobs.Await<DeviceCorrectionFactorEventArgs>(h => d.CorrectionFactorResponse += h, h => d.CorrectionFactorResponse -= h, r);
                 CorrectionFactorInfo info = run(d.ReadCorrectionFactor).CorrectionFactorInfo;
                 info.GetProbe(DeviceProbeNames.SupplyAir).Value = 0.3f;
@@ -119,8 +146,9 @@ namespace Tests
         [Fact]
         public void ProbesAreCalibratedReadAndReset()
         {
-            Connected(d =>
+            Connected(driver =>
             {
+                IDeviceProbeCalibration d = (IDeviceProbeCalibration)driver;
                 Func<Func<bool>, DeviceProbeCalibationEventArgs> run = r => Jobs.Await<DeviceProbeCalibationEventArgs>(h => d.ProbeCalibrationResponse += h, h => d.ProbeCalibrationResponse -= h, r);
                 DeviceProbeCalibationEventArgs info = run(d.ReadCalibrationInfo);
                 Assert.Equal(DeviceResult.Success, info.Result);
@@ -142,8 +170,9 @@ namespace Tests
         [Fact]
         public void ContainerInformationHasEachValueUnderItsOwnKey()
         {
-            Connected(d =>
+            Connected(driver =>
             {
+                IDeviceContainerInformation d = (IDeviceContainerInformation)driver;
                 DeviceContainerInformationEventArgs e = Jobs.Await<DeviceContainerInformationEventArgs>(h => d.ContainerInformationResponse += h, h => d.ContainerInformationResponse -= h, d.ReadContainerInformation);
                 Assert.Equal("MPXU1234567", e.Data[Info.ContainerId]);
                 Assert.Equal("UNIT-0042-XA", e.Data[Info.TKUnitId]);
@@ -157,8 +186,9 @@ namespace Tests
         [InlineData(DeviceLogType.PTILog, 'P')]
         public void EventAndPTILogsAreSaved(DeviceLogType type, char prefix)
         {
-            Connected(d =>
+            Connected(driver =>
             {
+                IDeviceLog d = (IDeviceLog)driver;
                 DeviceLogEventArgs e = Jobs.Await<DeviceLogEventArgs>(h => d.LogResponse += h, h => d.LogResponse -= h, () => d.ReadAndSaveLog(type, DeviceLogFilter.Empty));
                 Assert.Equal(DeviceResult.Success, e.Result);
                 Assert.Equal(prefix + "MPXU123.456", e.FileName);
@@ -169,15 +199,16 @@ namespace Tests
         [Fact]
         public void TemperatureLogFromTripStartIsShorterThanAllData()
         {
-            Connected(d =>
+            Connected(driver =>
             {
+                IDeviceLog d = (IDeviceLog)driver;
                 Func<DeviceLogFilter, long> run = filter =>
                 {
                     DeviceLogEventArgs e = Jobs.Await<DeviceLogEventArgs>(h => d.LogResponse += h, h => d.LogResponse -= h, () => d.ReadAndSaveLog(DeviceLogType.TemperatureLog, filter));
                     Assert.Equal(DeviceResult.Success, e.Result);
                     return new FileInfo(Path.Combine(Util.Directories.LogFilesPath, e.FileName)).Length;
                 };
-                Assert.True(d.CanTemperatureLogFromTripStart);
+                Assert.True(((DDMPXXXX.MPXXXXDeviceDriver)driver).CanTemperatureLogFromTripStart);
                 // Header 256 + 16, then 112 per block: all 3 blocks and the end block, or up to the trip start (record 10).
                 Assert.Equal(256 + 16 + 4 * 112, run(DeviceLogFilter.Empty));
                 Assert.Equal(256 + 16 + 2 * 112, run(DeviceLogFilter.FromTripStart));
@@ -196,8 +227,9 @@ namespace Tests
             {
                 string asked = null;
                 FlashLoadContinueCallback no = (string text, ref bool go) => { asked = text; go = false; };
-                Connected(ConnectionStatus.ConnectedFlashLoadMode, d =>
+                Connected(ConnectionStatus.ConnectedFlashLoadMode, driver =>
                 {
+                    IDeviceFlashLoad d = (IDeviceFlashLoad)driver;
                     DeviceFlashLoadEventArgs e = Jobs.Await<DeviceFlashLoadEventArgs>(h => d.FlashLoadResponse += h, h => d.FlashLoadResponse -= h, () => d.BeginFlashLoad(file, no));
                     Assert.Equal(other ? DeviceResult.Failed : DeviceResult.Success, e.Result);
                     Assert.Equal(other, asked != null);

@@ -17,11 +17,11 @@ namespace DDMPXXXXUI
         public static void ShowAutomaticOperationForm() {
             CommonUI.DeviceLogCollection downloadList = new CommonUI.DeviceLogCollection();
             
-            // Only the event log is limited to entries since trip start; the temperature and light
-            // logs are requested with no filter.
+            // Only the event log is limited to entries since trip start; the temperature and PTI
+            // logs (the driver's third log) are requested with no filter.
             downloadList.Add(Interfaces.DeviceLogType.EventLog, Interfaces.DeviceLogFilter.FromTripStart);
             downloadList.Add(Interfaces.DeviceLogType.TemperatureLog);
-            downloadList.Add(Interfaces.DeviceLogType.LightLog);
+            downloadList.Add(Interfaces.DeviceLogType.PTILog);
 
             CommonUI.Forms.ShowTransferringLogsForm(Module.DeviceDriver, downloadList);
         }

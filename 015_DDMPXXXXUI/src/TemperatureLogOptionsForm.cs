@@ -18,7 +18,7 @@ namespace DDMPXXXXUI {
 
 		private void btnFromTripStart_Click( object sender, EventArgs e ) {
 			DeviceLogCollection deviceLogs = new DeviceLogCollection();
-			deviceLogs.Add( DeviceLogType.Temperature, DeviceLogFilter.FromTripStart );
+			deviceLogs.Add( DeviceLogType.TemperatureLog, DeviceLogFilter.FromTripStart );
 			CommonUI.Forms.ShowTransferringLogsForm( Module.DeviceDriver, deviceLogs );
 		}
 
@@ -28,7 +28,7 @@ namespace DDMPXXXXUI {
 			// transferred.
 			if ( CommonUI.Forms.ShowSelectDateForm( btnFromDate.Text, out fromDate ) ) {
 				DeviceLogCollection deviceLogs = new DeviceLogCollection();
-				deviceLogs.Add( DeviceLogType.Temperature, DeviceLogFilter.GetFromDate( fromDate ) );
+				deviceLogs.Add( DeviceLogType.TemperatureLog, DeviceLogFilter.GetFromDate( fromDate ) );
 				CommonUI.Forms.ShowTransferringLogsForm( Module.DeviceDriver, deviceLogs );
 			}
 		}
@@ -36,7 +36,7 @@ namespace DDMPXXXXUI {
 		private void btnAllData_Click( object sender, EventArgs e ) {
 			DeviceLogCollection deviceLogs = new DeviceLogCollection();
 			// An empty filter requests the whole temperature log.
-			deviceLogs.Add( DeviceLogType.Temperature, DeviceLogFilter.Empty );
+			deviceLogs.Add( DeviceLogType.TemperatureLog, DeviceLogFilter.Empty );
 			CommonUI.Forms.ShowTransferringLogsForm( Module.DeviceDriver, deviceLogs );
 		}
 

@@ -17,11 +17,11 @@ namespace DDMPXXXXUI {
 		}
 		
 		private void btnEventLog_Click( object sender, EventArgs e ) {
-			CommonUI.Forms.ShowTransferringLogsForm( Module.DeviceDriver, DeviceLogType.Event );
+			CommonUI.Forms.ShowTransferringLogsForm( Module.DeviceDriver, DeviceLogType.EventLog );
 		}
 
 		private void btnPTIlog_Click(object sender, EventArgs e) {
-			CommonUI.Forms.ShowTransferringLogsForm(Module.DeviceDriver, DeviceLogType.PTI);
+			CommonUI.Forms.ShowTransferringLogsForm(Module.DeviceDriver, DeviceLogType.PTILog);
 		}
 
 		private void btnClose_Click( object sender, EventArgs e ) {
