@@ -44,6 +44,8 @@ namespace Controller
             switch (name)
             {
                 case "ddmpxxxx": return new MPXXXX(switches);
+                case "belletro": return new MP4000(switches);
+                case "solvabex": return new SGPlus(switches);
                 default:
                     return null;
             }
