@@ -52,7 +52,7 @@ namespace Tests
             List<string> results = null;
             Connected(d => Ui.While(Jobs.Module<Module>().ShowAutomaticOperationForm, () =>
             {
-                Form form = Ui.Open<Form>();
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Text == "Transferring Logs");
                 CustomButtonCtrl close = form == null ? null : Ui.Find<CustomButtonCtrl>(form, "Close");
                 if (close == null || !close.Enabled)
                     return false;

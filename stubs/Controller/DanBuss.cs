@@ -17,6 +17,8 @@ namespace Controller
     internal abstract class DanBuss : Family
     {
         private const byte Ack = 0x0F, Nak = 0xF0;
+        /// <summary>How long the bytes the PC owes within an exchange may take (its own waits are 2.5 s).</summary>
+        private const int Wait = 2500;
 
         /// <summary>
         /// Handles one message. False refuses it (F0); true takes it (0F), with the reply to
@@ -57,13 +59,13 @@ namespace Controller
                 else
                 {
                     Send8(line, (byte)(2 * pending.Length));
-                    if (line.ReadByte(1000) != Ack)
+                    if (line.ReadByte(Wait) != Ack)
                         continue;
                     ushort crc = Crc16(pending, pending.Length);
                     List<byte> reply = new List<byte>(pending) { (byte)(crc >> 8), (byte)crc };
                     pending = null;
                     line.Write(reply.ToArray());
-                    line.ReadByte(1000);
+                    line.ReadByte(Wait);
                     line.Write(0x00);
                 }
             }
@@ -79,7 +81,7 @@ namespace Controller
             byte[] bytes = new byte[count];
             for (int i = 0; i < count; i++)
             {
-                int b = line.ReadByte(1000);
+                int b = line.ReadByte(Wait);
                 if (b < 0)
                     return null;
                 bytes[i] = (byte)b;
