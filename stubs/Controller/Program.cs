@@ -47,6 +47,7 @@ namespace Controller
                 case "syteto": return new Mlx(switches);
                 case "ddselveza": return new RCCU5(switches);
                 case "dddorritor": return new DECOS(switches);
+                case "ddmpxxxx": return new MPXXXX(switches);
                 case "belletro": return new MP4000(switches);
                 case "solvabex": return new SGPlus(switches);
                 default:
