@@ -64,7 +64,7 @@ namespace DDUPA
                         System.Threading.Thread.Sleep(50);
                         if (m_protocol.Connect())
                         {
-                            status = ConnectionStatus.Success;
+                            status = ConnectionStatus.Connected;
                             return;
                         }
                     }
@@ -304,7 +304,7 @@ namespace DDUPA
 				// Result is still Success.
 				if (!m_protocol.ReadContainerID(out containerID))
 					containerID = null;
-				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ContainerID, containerID);
+				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ContainerId, containerID);
 
 				// Read date/time
 				pr.SetMessage("Reading container time...");
@@ -312,7 +312,7 @@ namespace DDUPA
 				DateTime containerDateTime;
 				if (!m_protocol.ReadDateTime(out containerDateTime))
 					containerDateTime = DateTime.MinValue;
-				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ContainerDateTime, containerDateTime);
+				args.Data.Add(DeviceContainerInformationEventArgs.ContainerInformation.ContainerTime, containerDateTime);
 
 				args.Result = DeviceResult.Success;
 				pr.SetFinalMessage("Container information read.");

@@ -93,8 +93,8 @@ namespace DDUPA
             // sent.
             if (newContainerID.Length != 11)
                 throw new ArgumentOutOfRangeException("containerID", "Must be 11 characters long");
-            // The header block is read first because bytes 61 onward of its reply go back into the
-            // written block.
+            // The header block is read first because its 78 header bytes, after the 4 marker bytes
+            // and the 10 ID characters, go back into the written block.
             if (ReadContainerIdBuildTextHeader())
             {
                 m_txData.Clear();
@@ -105,7 +105,7 @@ namespace DDUPA
                 m_txData.AddString(newContainerID.Substring(0, 10));
                 // Block layout: 4 marker bytes + 10 ID chars + 78 header bytes + 3 zeros = 95,
                 // then 33 filler bytes of 170 up to 128.
-                m_txData.AddBytes(m_rxData.Bytes, 61, 78);
+                m_txData.AddBytes(m_rxData.Bytes, 14, 78);
                 byte[] extra = {0, 0, 0};
                 m_txData.AddBytes(extra);
                 for (int i = 95; i < 128; i++)
@@ -214,9 +214,11 @@ namespace DDUPA
                 {
                     pr.IncrementStep();
 
+                    // stopPoint is one past the bytes kept from the stop block (129 keeps the
+                    // whole block), in a single block as in the last of several.
                     if (startBlockNo == stopBlockNo)
                     {
-                        logFile.WriteBytes(m_rxData.Bytes, startPoint, stopPoint - startPoint);
+                        logFile.WriteBytes(m_rxData.Bytes, startPoint, stopPoint - 1 - startPoint);
                     }
                     else if (i == startBlockNo)
                     {

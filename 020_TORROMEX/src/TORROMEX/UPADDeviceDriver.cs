@@ -108,7 +108,7 @@ namespace TORROMEX
 				{
 					// A controller that took the baud change but then fails the check ends the
 					// search; the remaining rates are not tried.
-					status = DDCore.ConnectionStatus.FailedCommunication;
+					status = DDCore.ConnectionStatus.NotConnected;
 					return;
 				}
 
@@ -188,7 +188,7 @@ namespace TORROMEX
 						// If every attempt fails, args.Result is left as it was and ContainerID is
 						// not set.
 						args.ContainerID = id;
-						args.Result = Interfaces.DeviceResult.Successful;
+						args.Result = Interfaces.DeviceResult.Success;
 						pr.SetFinalMessage("Container ID read.");
 						break;
 					}
@@ -239,7 +239,7 @@ namespace TORROMEX
                         {
                             // Reports the requested ID, not the one read back.
                             args.ContainerID = newID;
-                            args.Result = Interfaces.DeviceResult.Successful;
+                            args.Result = Interfaces.DeviceResult.Success;
                             pr.SetFinalMessage("New container ID written.");
                             break;
                         }
@@ -263,7 +263,7 @@ namespace TORROMEX
 					if (m_protocol.ReadDateTime(out dateTime))
 					{
 						args.DateTime = dateTime;
-						args.Result = Interfaces.DeviceResult.Successful;
+						args.Result = Interfaces.DeviceResult.Success;
 						pr.SetFinalMessage("Date/time read.");
 						break;
 					}
@@ -310,7 +310,7 @@ namespace TORROMEX
                         {
                             // Reports the clock as read back from the controller.
                             args.DateTime = readDateTime;
-                            args.Result = Interfaces.DeviceResult.Successful;
+                            args.Result = Interfaces.DeviceResult.Success;
                             pr.SetFinalMessage("New date/time written.");
                             break;
                         }
@@ -329,7 +329,7 @@ namespace TORROMEX
 			// This controller contains no other logs than the temperature log.
 			switch (args.Log)
 			{
-				case Interfaces.DeviceLogType.Temperature:
+				case Interfaces.DeviceLogType.TemperatureLog:
 					ReqImplReadAndSaveTemperatureLog(args);
 					break;
 			}
@@ -356,7 +356,7 @@ namespace TORROMEX
 						{
 							// Log transferred ok.
 							pr.SetFinalMessage("Log transferred.");
-							args.Result = Interfaces.DeviceResult.Successful;
+							args.Result = Interfaces.DeviceResult.Success;
 							args.FileName = file.FileName;
 							// Called only on success; a failed transfer leaves the file unmarked.
 							file.SetValid();
@@ -377,7 +377,7 @@ namespace TORROMEX
 				if (m_flashLoadProtocol.StartFlashLoad(pr, args.Filename))
 				{
 					// Load was successful.
-					args.Result = Interfaces.DeviceResult.Successful;
+					args.Result = Interfaces.DeviceResult.Success;
 				}
 			}
 		}
@@ -399,7 +399,7 @@ namespace TORROMEX
 				// A failed read is stored as null rather than skipping the entry.
 				if (!m_protocol.ReadContainerID(out ID))
 					ID = null;
-				args.Data.Add(Interfaces.DeviceContainerInformationEventArgs.ContainerInformation.Identification, ID);
+				args.Data.Add(Interfaces.DeviceContainerInformationEventArgs.ContainerInformation.ContainerId, ID);
 
 				// Read the device time.
 				pr.SetMessage("Reading container time...");
@@ -408,10 +408,10 @@ namespace TORROMEX
 				// A failed read is stored as DateTime.MinValue, which marks the value as unread.
 				if (!m_protocol.ReadDateTime(out deviceTime))
 					deviceTime = DateTime.MinValue;
-				args.Data.Add(Interfaces.DeviceContainerInformationEventArgs.ContainerInformation.Time, deviceTime);
+				args.Data.Add(Interfaces.DeviceContainerInformationEventArgs.ContainerInformation.ContainerTime, deviceTime);
 
 				// Indicate success.
-				args.Result = Interfaces.DeviceResult.Successful;
+				args.Result = Interfaces.DeviceResult.Success;
 				pr.SetFinalMessage("Container information read.");
 			}
 		}
@@ -441,7 +441,7 @@ namespace TORROMEX
 			get
 			{
 				// A new array on each call, so callers cannot change the driver's list.
-				return new Interfaces.DeviceLogType[] { Interfaces.DeviceLogType.Temperature };
+				return new Interfaces.DeviceLogType[] { Interfaces.DeviceLogType.TemperatureLog };
 			}
 		}
 
@@ -478,7 +478,7 @@ namespace TORROMEX
 		public bool ReadContainerID()
 		{
 			// Queued; the ID arrives through ContainerIDResponse.
-			return AddRequest(RequestType.ContainerID, ContainerIDResponse, new Interfaces.DeviceContainerIDEventArgs(Interfaces.DeviceRequestType.Request));
+			return AddRequest(RequestType.ContainerID, ContainerIDResponse, new Interfaces.DeviceContainerIDEventArgs(Interfaces.DeviceRequestType.Read));
 		}
 
 		/// <summary>
@@ -515,7 +515,7 @@ namespace TORROMEX
 		/// </summary>
 		public bool ReadDateTime()
 		{
-			return AddRequest(RequestType.DateTime, DateTimeResponse, new Interfaces.DeviceDateTimeEventArgs(Interfaces.DeviceRequestType.Request));
+			return AddRequest(RequestType.DateTime, DateTimeResponse, new Interfaces.DeviceDateTimeEventArgs(Interfaces.DeviceRequestType.Read));
 		}
 
 		/// <summary>
@@ -543,7 +543,7 @@ namespace TORROMEX
 		public bool BeginFlashLoad(string filename, Interfaces.FlashLoadContinueCallback callback)
 		{
 			// The filename is only stored here; the file is opened when the queued request runs.
-			var args = new Interfaces.DeviceFlashLoadEventArgs(Interfaces.DeviceRequestType.Request);
+			var args = new Interfaces.DeviceFlashLoadEventArgs(Interfaces.DeviceRequestType.Read);
 			args.ContinueCallback = callback;
 			args.Filename = filename;
 			return AddRequest(RequestType.FlashLoad, FlashLoadResponse, args);
@@ -573,7 +573,7 @@ namespace TORROMEX
 		{
 			// Queued; the data arrives through ContainerInformationResponse.
 			return AddRequest(RequestType.ReadContainerInformation, ContainerInformationResponse,
-				new Interfaces.DeviceContainerInformationEventArgs(Interfaces.DeviceRequestType.Request));
+				new Interfaces.DeviceContainerInformationEventArgs(Interfaces.DeviceRequestType.Read));
 		}
 		#endregion
 	}

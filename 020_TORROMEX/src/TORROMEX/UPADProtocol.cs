@@ -308,9 +308,10 @@ namespace TORROMEX
 
                     if (startBlockNo == stopBlockNo)
                     {
-                        // When a single block is read, exactly stopPoint - startPoint bytes are
-                        // written.
-                        logFile.WriteBytes(m_rxData.Bytes, startPoint, stopPoint - startPoint);
+                        // When a single block is read, stopPoint - 1 - startPoint bytes are
+                        // written, as from the stop block of several (UPAD_DATA_BLOCK_SIZE + 1
+                        // keeps the whole block).
+                        logFile.WriteBytes(m_rxData.Bytes, startPoint, stopPoint - 1 - startPoint);
                     }
                     else
                     {
