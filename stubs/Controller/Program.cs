@@ -43,6 +43,8 @@ namespace Controller
         {
             switch (name)
             {
+                case "ddupa": return new Upa();
+                case "torromex": return new Upad(switches.Contains("--upd"));
                 default:
                     return null;
             }
