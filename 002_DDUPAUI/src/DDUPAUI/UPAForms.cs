@@ -16,7 +16,7 @@ namespace DDUPAUI
         {
             // Requests a single full device log read with no filter.
             var deviceLog = new DeviceLogCollection();
-            deviceLog.Add(DeviceLogType.ReadDeviceLog, DeviceLogFilter.Empty);
+            deviceLog.Add(DeviceLogType.TemperatureLog, DeviceLogFilter.Empty);
             Forms.ShowTransferringLogsForm(UPAModule.DeviceDriver, deviceLog);
         }
 

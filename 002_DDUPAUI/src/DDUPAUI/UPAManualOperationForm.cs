@@ -25,7 +25,7 @@ namespace DDUPAUI
         {
             // Same unfiltered full-log request that the automatic operation sends.
             CommonUI.DeviceLogCollection deviceLog = new DeviceLogCollection();
-            deviceLog.Add(Interfaces.DeviceLogType.ReadDeviceLog, Interfaces.DeviceLogFilter.Empty);
+            deviceLog.Add(Interfaces.DeviceLogType.TemperatureLog, Interfaces.DeviceLogFilter.Empty);
 
             CommonUI.Forms.ShowTransferringLogsForm(UPAModule.DeviceDriver, deviceLog);
         }

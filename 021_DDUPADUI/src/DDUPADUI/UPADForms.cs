@@ -10,7 +10,7 @@ namespace DDUPADUI
 		public static void ShowAutomaticOperationForm()
 		{
       DeviceLogCollection logsRequired = new DeviceLogCollection();
-      logsRequired.Add( Interfaces.DeviceLogType.Temperature, Interfaces.DeviceLogFilter.Empty );
+      logsRequired.Add( Interfaces.DeviceLogType.TemperatureLog, Interfaces.DeviceLogFilter.Empty );
       CommonUI.Forms.ShowTransferringLogsForm (UPADModule.DeviceDriver, logsRequired);
     }
 

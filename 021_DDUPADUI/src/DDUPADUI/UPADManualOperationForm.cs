@@ -29,7 +29,7 @@ namespace DDUPADUI
       // Requests only the temperature log with an empty filter, the same request the automatic
       // path builds.
       DeviceLogCollection logsRequired = new DeviceLogCollection();
-      logsRequired.Add( DeviceLogType.Temperature, DeviceLogFilter.Empty );
+      logsRequired.Add( DeviceLogType.TemperatureLog, DeviceLogFilter.Empty );
       
       Forms.ShowTransferringLogsForm (UPADModule.DeviceDriver, logsRequired);
     }
