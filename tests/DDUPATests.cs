@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using System.Text;
-using CommRS232;
 using DDCore;
+using DDUPAUI;
 using DDUPA;
 using Interfaces;
 using Util;
@@ -58,15 +58,15 @@ namespace Tests
         {
             using (new StandIn("ddupa", Port))
             {
-                UPADeviceDriver driver = new UPADeviceDriver();
-                Assert.Equal(ConnectionStatus.Connected, Jobs.Connect(driver, RS232CommChannel.GetInstance(Port)));
+                UPAModule module = Jobs.Module<UPAModule>();
+                Assert.Equal(ConnectionStatus.Connected, Jobs.Connect(module, Port).ConnectionStatus);
                 try
                 {
-                    job(driver);
+                    job((UPADeviceDriver)Jobs.DriverOf(module));
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(module);
                 }
             }
         }

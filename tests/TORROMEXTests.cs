@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
-using CommRS232;
 using DDCore;
+using DDUPADUI;
 using Interfaces;
 using TORROMEX;
 using Util;
@@ -82,15 +82,15 @@ namespace Tests
         {
             using (new StandIn("torromex", Port, switches))
             {
-                UPADDeviceDriver driver = new UPADDeviceDriver();
-                Assert.Equal(ConnectionStatus.Connected, Jobs.Connect(driver, RS232CommChannel.GetInstance(Port)));
+                UPADModule module = Jobs.Module<UPADModule>();
+                Assert.Equal(ConnectionStatus.Connected, Jobs.Connect(module, Port).ConnectionStatus);
                 try
                 {
-                    job(driver);
+                    job((UPADDeviceDriver)Jobs.DriverOf(module));
                 }
                 finally
                 {
-                    Jobs.Disconnect(driver);
+                    Jobs.Disconnect(module);
                 }
             }
         }
