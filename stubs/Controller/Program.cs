@@ -45,6 +45,8 @@ namespace Controller
             {
                 case "ddupa": return new Upa();
                 case "torromex": return new Upad(switches.Contains("--upd"));
+                case "belletro": return new MP4000(switches);
+                case "solvabex": return new SGPlus(switches);
                 default:
                     return null;
             }
