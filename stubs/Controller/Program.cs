@@ -45,6 +45,9 @@ namespace Controller
             {
                 case "ddupa": return new Upa();
                 case "torromex": return new Upad(switches.Contains("--upd"));
+                case "ddselveza": return new RCCU5(switches);
+                case "dddorritor": return new DECOS(switches);
+                case "ddmpxxxx": return new MPXXXX(switches);
                 case "belletro": return new MP4000(switches);
                 case "solvabex": return new SGPlus(switches);
                 default:
