@@ -1,3 +1,4 @@
+// Part of the stand-in controller (a device stand-in, see Program.cs): the DanBuss bus core of the DDMPXXXX stand-in.
 using System;
 using System.Collections.Generic;
 

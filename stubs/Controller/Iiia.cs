@@ -1,3 +1,4 @@
+// Part of the stand-in controller (a device stand-in, see Program.cs): stands in for the MMCC IIIA controller (DDMMCCIIIA).
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -1,3 +1,4 @@
+// Part of the stand-in controller (a device stand-in, see Program.cs): the controller's end of the serial line.
 using System;
 using System.Collections.Generic;
 using System.IO;

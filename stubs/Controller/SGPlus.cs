@@ -1,3 +1,4 @@
+// Part of the stand-in controller (a device stand-in, see Program.cs): stands in for the SG+ genset controller (SolvaBex).
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -1,3 +1,4 @@
+// Part of the stand-in controller (a device stand-in, see Program.cs): the SYNC telegram core of the DDSelveZa, DDDorritor, DDUPA and TORROMEX stand-ins.
 using System;
 using System.Collections.Generic;
 
