@@ -115,24 +115,5 @@ namespace Tests
                 Thread.Sleep(25);
             Assert.Equal(DeviceDriverStatus.Stopped, driver.Status);
         }
-
-        /// <summary>
-        /// Starts the driver on the channel and returns the connection status it reports.
-        /// </summary>
-        public static ConnectionStatus Connect(DeviceDriver driver, CommCore.CommChannel channel, int timeoutMs = 120000)
-        {
-            return Await<ConnectionStatusEventArgs>(h => driver.ConnectionStatusChanged += h, h => driver.ConnectionStatusChanged -= h, () => driver.Start(channel), timeoutMs).Status;
-        }
-
-        /// <summary>
-        /// Stops the driver and waits until it has stopped.
-        /// </summary>
-        public static void Disconnect(DeviceDriver driver)
-        {
-            driver.Stop();
-            for (int i = 0; i < 400 && driver.Status != DeviceDriverStatus.Stopped; i++)
-                Thread.Sleep(25);
-            Assert.Equal(DeviceDriverStatus.Stopped, driver.Status);
-        }
     }
 }

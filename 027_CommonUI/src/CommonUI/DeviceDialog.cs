@@ -59,12 +59,7 @@ namespace CommonUI
 		/// </summary>
 		protected Label AddValue(int y, string text)
 		{
-			Label caption = new Label();
-			caption.Location = new Point(5, y);
-			caption.Size = new Size(230, 18);
-			caption.Text = text;
-			Controls.Add(caption);
-
+			AddCaption(y, text);
 			Label value = new Label();
 			value.Location = new Point(5, y + 18);
 			value.Size = new Size(230, 20);
@@ -79,17 +74,21 @@ namespace CommonUI
 		/// </summary>
 		protected TextBox AddInput(int y, string text)
 		{
-			Label caption = new Label();
-			caption.Location = new Point(5, y);
-			caption.Size = new Size(230, 18);
-			caption.Text = text;
-			Controls.Add(caption);
-
+			AddCaption(y, text);
 			TextBox input = new TextBox();
 			input.Location = new Point(5, y + 18);
 			input.Size = new Size(230, 22);
 			Controls.Add(input);
 			return input;
+		}
+
+		private void AddCaption(int y, string text)
+		{
+			Label caption = new Label();
+			caption.Location = new Point(5, y);
+			caption.Size = new Size(230, 18);
+			caption.Text = text;
+			Controls.Add(caption);
 		}
 
 		/// <summary>
