@@ -56,6 +56,37 @@ namespace Tests
         }
 
         [Fact]
+        public void APortClosedAfterEvenParityAndTwoStopBitsOpensAgain()
+        {
+            using (SerialLine line = new SerialLine(42))
+            using (FileStream far = new FileStream(line.FarEnd, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1))
+            {
+                RS232CommChannel channel = RS232CommChannel.GetInstance(42);
+                for (int session = 0; session < 2; session++)
+                {
+                    Assert.True(channel.Open());
+                    channel.Parity = Parity.Even;
+                    channel.StopBits = StopBits.Two;
+                    channel.Close();
+                }
+                Assert.True(channel.Open());
+                try
+                {
+                    channel.Write(new byte[] { 0x16 });
+                    Assert.Equal(0x16, far.ReadByte());
+                    File.WriteAllBytes(line.FarEnd, new byte[] { 5 });
+                    CommChannelBuffer buffer = new CommChannelBuffer(8, true);
+                    Assert.True(channel.Read(buffer, 1, 2000));
+                    Assert.Equal(new byte[] { 5 }, buffer.GetBytes(0, buffer.Count));
+                }
+                finally
+                {
+                    channel.Close();
+                }
+            }
+        }
+
+        [Fact]
         public void OpeningAPortThatDoesNotExistFails()
         {
             Assert.False(RS232CommChannel.GetInstance(49).Open());

@@ -101,9 +101,8 @@ namespace CommRS232
 				{
 					SerialPort port = new SerialPort(m_portName);
 					port.ReadTimeout = ReadPollMs;
-					m_port = port;
-					Apply();
 					port.Open();
+					m_port = port;
 				}
 				catch (Exception ex)
 				{
@@ -111,6 +110,7 @@ namespace CommRS232
 					m_port = null;
 					return false;
 				}
+				Apply();
 				ClearReadBuffer();
 				m_reader = new Thread(ReadPort);
 				m_reader.IsBackground = true;
