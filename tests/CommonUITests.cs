@@ -105,6 +105,52 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void TheProbeCalibrationFormShowsTheResetFactorsAndKeepsTheId()
+        {
+            const int port = 59;
+            using (new StandIn("belletro", port))
+            {
+                BELLETROUI.Module module = Jobs.Module<BELLETROUI.Module>();
+                Assert.Equal(DDCore.ConnectionStatus.Connected, Jobs.Connect(module, port).ConnectionStatus);
+                MsgBox.ShowMsgBoxEventHandler yes = e => MsgBoxResult.Yes;
+                MsgBox.GetInstance().ShowMsgBox += yes;
+                string zero = Common.Formatter.RelativeTemperature(0, true);
+                List<string> ids = new List<string>();
+                List<string[]> rows = null;
+                try
+                {
+                    Ui.While(() => Forms.ShowProbeCalibrationForm((IDeviceProbeCalibration)Jobs.DriverOf(module)), () =>
+                    {
+                        Form form = Ui.Open<Form>();
+                        CustomButtonCtrl reset = form == null ? null : Ui.Find<CustomButtonCtrl>(form, "Reset");
+                        if (reset == null || !reset.Enabled)
+                            return false;
+                        rows = form.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => new[] { i.SubItems[0].Text, i.SubItems[2].Text }).ToList();
+                        ids.Add(form.Controls.OfType<Label>().Single(l => l.BackColor == SystemColors.Info).Text);
+                        if (ids.Count == 1)
+                            Ui.Find<CustomButtonCtrl>(form, "Calibrate").PerformClick();
+                        else if (ids.Count == 2)
+                            reset.PerformClick();
+                        else if (rows.Count == 0 || rows.All(r => r[1] == zero))
+                        {
+                            form.Close();
+                            return true;
+                        }
+                        return false;
+                    });
+                }
+                finally
+                {
+                    MsgBox.GetInstance().ShowMsgBox -= yes;
+                    Jobs.Disconnect(module);
+                }
+                Assert.All(ids, id => Assert.Equal("MWCU1234565 / 1234567890", id));
+                Assert.Contains(rows, r => r[0] == DeviceProbeNames.AmbientAir.ToString());
+                Assert.All(rows, r => Assert.Equal(zero, r[1]));
+            }
+        }
+
         /// <summary>
         /// A flash-load device that asks its question from its own thread and reports the answer.
         /// </summary>

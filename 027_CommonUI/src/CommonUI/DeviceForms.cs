@@ -112,7 +112,14 @@ namespace CommonUI
 
 		protected override void ShowValues(DeviceProbeCalibationEventArgs e)
 		{
-			m_id.Text = string.Format("{0} / {1}", e.ContainerId, e.UnitSerial ?? "-");
+			// A reset's reply carries no values, so they are read again; only a read carries the ID.
+			if (e.ProbeCalibrationRequestType == ProbeCalibrationRequestType.ResetCalibration)
+			{
+				m_device.ReadCalibrationInfo();
+				return;
+			}
+			if (e.ProbeCalibrationRequestType == ProbeCalibrationRequestType.ReadCalibrationInfo)
+				m_id.Text = string.Format("{0} / {1}", e.ContainerId, e.UnitSerial ?? "-");
 			m_list.Items.Clear();
 			List<DeviceProbeNames> probes = new List<DeviceProbeNames>();
 			if (e.ProbeTemperatureInfo != null)
