@@ -50,9 +50,11 @@ namespace Common
 
         private void m_driver_ConnectionStatusChanged(object sender, ConnectionStatusEventArgs e)
         {
-            // Throws NullReferenceException if no one has subscribed to ConnectResult. Subscribe
+            // Status changes are dropped if no one has subscribed to ConnectResult. Subscribe
             // before calling Connect.
-            ConnectResult(this, new DeviceDriverModuleEventArgs(e.Status, e.Message));
+            EventHandler<DeviceDriverModuleEventArgs> handler = ConnectResult;
+            if (handler != null)
+                handler(this, new DeviceDriverModuleEventArgs(e.Status, e.Message));
         }
 
         /// <summary>
