@@ -172,7 +172,6 @@ namespace CPComm
 				m_txBuf.AddByte(ESC);
 				m_txBuf.AddByte(ESC);
 				m_txBufNoEscape.AddByte(ESC);
-				m_txBufNoEscape.AddByte(ESC);
 			}
 			else
 			{
@@ -184,7 +183,6 @@ namespace CPComm
 				m_txBuf.AddByte(ESC);
 				m_txBuf.AddByte(ESC);
 				m_txBufNoEscape.AddByte(ESC);
-				m_txBufNoEscape.AddByte(ESC);
 			}
 			else
 			{
@@ -195,7 +193,6 @@ namespace CPComm
 			{
 				m_txBuf.AddByte(ESC);
 				m_txBuf.AddByte(ESC);
-				m_txBufNoEscape.AddByte(ESC);
 				m_txBufNoEscape.AddByte(ESC);
 			}
 			else
