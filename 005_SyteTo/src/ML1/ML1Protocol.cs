@@ -223,10 +223,10 @@ namespace SyteTo.ML1
 				// from the table that holds the buffer pointer.
 				curTableNo = 42 + (firstTableInLogBuffer - tableIndex + 112) % 112;
 				if (m_ccnProtocol.ReadTable(
-					ML1CCNProtocol.Address.Controller, 41, 7 * 4 + 1, m_rxTable))
+					ML1CCNProtocol.Address.Controller, (byte)curTableNo, 7 * 4 + 1, m_rxTable))
 				{
-					// Exits only when a stop condition sets the counter to -1. The counter is
-					// never decremented, so each pass writes records until a stop case is reached.
+					// Exits when the counter falls below 0, either by counting down or when a stop
+					// condition sets it to -1.
 					while (stepsInTable > -1)
 					{
 						if ((curTableNo == 42 && stepsInTable == 15) //start of CTD table reached
@@ -247,6 +247,7 @@ namespace SyteTo.ML1
 									tableIndex = 113; //ends the loop
 								}
 							}
+							stepsInTable--;
 						}
 					}
 					// Every table after the first is scanned from its last slot, byte 63.
