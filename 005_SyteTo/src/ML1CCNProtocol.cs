@@ -343,8 +343,8 @@ namespace SyteTo
 				// 3 more bytes.
 				if (m_rxHeader.dataLength >= 3)
 				{
-					byte replyAddress = m_rxBuf.GetByte(6);
-					byte replySize = m_rxBuf.GetByte(7);
+					byte replyAddress = m_rxBuf.GetByte(9);
+					byte replySize = m_rxBuf.GetByte(10);
 
 					// The echoed table number and size must match the request; a mismatch is
 					// treated as fatal even though the reply was acknowledged.
