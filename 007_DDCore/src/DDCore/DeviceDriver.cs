@@ -115,9 +115,9 @@ namespace DDCore {
                     return false;
                 }
 
+                this.m_status = DeviceDriverStatus.Stopping;
                 // Start a new thread because the driver thread has to end:
                 (new Thread(this.StopDriverThread)).Start();
-                this.m_status = DeviceDriverStatus.Stopping;
             }
 
             return true;
@@ -235,7 +235,9 @@ namespace DDCore {
                         keepAliveTimer = null;
                     }
                     // Also woken by StopDriverThread, after which the Running check ends the loop.
-                    this.m_requestQueueEvent.WaitOne();
+                    if (this.Running) {
+                        this.m_requestQueueEvent.WaitOne();
+                    }
                }
             }
 
@@ -261,7 +263,9 @@ namespace DDCore {
 
             if (ConnectImpl(ref status, ref message)) {
                 lock (this) {
-                    this.m_status = DeviceDriverStatus.Running;
+                    if (this.m_status == DeviceDriverStatus.Connecting) {
+                        this.m_status = DeviceDriverStatus.Running;
+                    }
                 }
                 RaiseStatusChangedEvent();
                 RaiseConnectionStatusChanged(new ConnectionStatusEventArgs(status, message));
