@@ -229,7 +229,7 @@ namespace BELLETRO
 			//
 			m_txData.Clear();
 			m_txData.AddByte(OPCODE_START_ALL_IN_ONE_LOG);
-			m_txData.AddUShort(Convert.ToUInt16(m_rxData.MaxLength - 4));
+			m_txData.AddUShort(Convert.ToUInt16(m_rxData.MaxLength - 6));
 			m_txData.AddUInt(0xffffffff);           // 0xffffffff means ALL available Log-Records
 
 			if (m_funcDataLogger.SendAndReceiveMsg(REQUEST_CODE, RESPONSE_CODE, m_txData, m_rxData, 2000))
@@ -241,7 +241,7 @@ namespace BELLETRO
 					// extract the filename
 					fileName = m_rxData.GetString(4, m_rxData.Count - 4 - 1);
 					m_log.Info("ReadAndSaveAllInOneLogSequence", string.Format("Requested log file ready: fileLength={0}, fileName={1}, max. package length={2}",
-						transferSize, fileName, m_rxData.MaxLength - 4));
+						transferSize, fileName, m_rxData.MaxLength - 6));
 
 					using (CompleteDeviceLogFile logFile = new CompleteDeviceLogFile(fileName))
 					{
@@ -309,7 +309,7 @@ namespace BELLETRO
 							}
 
 						}
-						while (m_rxData.Count > 4);
+						while (m_rxData.Count > 6);
 
 						if (actCount >= transferSize)
 						{
