@@ -154,16 +154,24 @@ namespace Tests
         }
 
         /// <summary>
-        /// A flash file of one 64 KiB bank with 48 bytes at 0100, released 24-03-15 version 05.
+        /// A flash file of one 64 KiB bank with 48 bytes at 0100 and 16 in the bank's last bytes
+        /// from FFF0, released 24-03-15 version 05.
         /// </summary>
         private static string FlashFile()
         {
-            byte[] data = Enumerable.Range(0, 48).Select(i => (byte)i).ToArray();
-            byte[] record = new byte[] { 48, 0x01, 0x00, 0x00 }.Concat(data).ToArray();
-            string hex = ":" + BitConverter.ToString(record).Replace("-", "") + ((byte)-record.Sum(b => b)).ToString("X2");
+            string hex = DataRecord(0x0100, 0, 48) + DataRecord(0xFFF0, 1, 16);
             string file = Path.GetTempFileName();
-            File.WriteAllText(file, "Description=Test\r\nHardwareType=84\r\nHardwareRevision=0203\r\nApplicationType=02\r\nBankCount=01\r\nReleaseDate=24031505\r\n[Data]\r\n" + hex + "\r\n:00000001FF\r\n", Encoding.ASCII);
+            File.WriteAllText(file, "Description=Test\r\nHardwareType=84\r\nHardwareRevision=0203\r\nApplicationType=02\r\nBankCount=01\r\nReleaseDate=24031505\r\n[Data]\r\n" + hex + ":00000001FF\r\n", Encoding.ASCII);
             return file;
+        }
+
+        /// <summary>
+        /// An Intel-HEX data record line of count bytes counting up from first.
+        /// </summary>
+        private static string DataRecord(int address, int first, int count)
+        {
+            byte[] record = new byte[] { (byte)count, (byte)(address >> 8), (byte)address, 0x00 }.Concat(Enumerable.Range(first, count).Select(i => (byte)i)).ToArray();
+            return ":" + BitConverter.ToString(record).Replace("-", "") + ((byte)-record.Sum(b => b)).ToString("X2") + "\r\n";
         }
 
         private static void LoadFlashFile(SGPlusDeviceDriver drv)

@@ -813,8 +813,8 @@ namespace SolvaBex
 		/// <summary>
 		/// Scans forward in 16-byte steps, skipping runs of 0xff until real data appears, then ends
 		/// the block at the next all-0xff step or once it reaches 128 bytes. It returns false when
-		/// the scan reaches the end of the buffer, and any block still open at that point is
-		/// dropped.
+		/// the scan reaches the end of the buffer, after first returning any block still open at
+		/// that point.
 		/// </summary>
 		private bool GetNextDataBlock(byte[] m_data, ref int m_dataIndex, out DataBlock block)
 		{
@@ -826,6 +826,12 @@ namespace SolvaBex
 				// don't handle last byte in buffer
 				if (m_dataIndex + blockLength >= m_data.Length) //Replaces EOF marker
 				{
+					if (banking == true)
+					{
+						block = new DataBlock(m_data, m_dataIndex, blockLength);
+						m_dataIndex += blockLength;
+						return true;
+					}
 					block = null;
 					return false;
 				}
