@@ -104,7 +104,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// Read, reset and calibrate: the controller calibrates its probes to 0.00 by itself.
+        /// Read, reset and calibrate: calibrating writes each probe's reading as its factor.
         /// </summary>
         [Fact]
         public void ProbeCalibrationReadsResetsAndCalibrates()
@@ -126,7 +126,7 @@ namespace Tests
 
                     DeviceProbeCalibationEventArgs calibrated = job(driver.CalibrateProbes);
                     Assert.Equal(DeviceResult.Success, calibrated.Result);
-                    Assert.Equal(-0.5f, calibrated.ProbeCorrectionFactorInfo.GetProbe(DeviceProbeNames.DefrostProbe).Value, 3);
+                    Assert.Equal(0.5f, calibrated.ProbeCorrectionFactorInfo.GetProbe(DeviceProbeNames.DefrostProbe).Value, 3);
                 }
                 finally
                 {

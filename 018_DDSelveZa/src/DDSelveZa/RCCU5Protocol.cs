@@ -275,6 +275,15 @@ namespace DDSelveZa
             return retValue;
         }
 
+        /// <summary>
+        /// Adds a temperature as signed hundredths of a degree in 16 bits, the form that
+        /// ConvertByteToTemperature reads.
+        /// </summary>
+        private void AddTemperature(float value)
+        {
+            m_txData.AddUShort((ushort)(short)Math.Round(value * 100.0F));
+        }
+
         public bool ResetCalibration()
         {
             m_txData.Clear();
@@ -329,16 +338,12 @@ namespace DDSelveZa
         public bool WriteCorrectionFactor(ref CorrectionFactorInfo corrInfo)
         {
             m_txData.Clear();
-            // Sub-command 0x02 writes. The eight bytes after it fill the probe value slots.
+            // Sub-command 0x02 writes. The eight bytes after it are the four probes' factors.
             m_txData.AddByte(0x02);
-            m_txData.AddByte(0x00);
-            m_txData.AddByte(0x00);
-            m_txData.AddByte(0x00);
-            m_txData.AddByte(0x00);
-            m_txData.AddByte(0x00);
-            m_txData.AddByte(0x00);
-            m_txData.AddByte(0x00);
-            m_txData.AddByte(0x00);
+            AddTemperature(corrInfo.GetProbe(DeviceProbeNames.SupplyAir).Value);
+            AddTemperature(corrInfo.GetProbe(DeviceProbeNames.ReturnAir).Value);
+            AddTemperature(corrInfo.GetProbe(DeviceProbeNames.DefrostProbe).Value);
+            AddTemperature(corrInfo.GetProbe(DeviceProbeNames.CoreProbe).Value);
             if (m_dataProtocol.SendAndReceiveTelegram(WRITE_CORRECTION_FACTORS, m_txData, null))
             {
                 return true;
@@ -389,7 +394,7 @@ namespace DDSelveZa
                     pr.IncrementStep();
                     foreach (DeviceProbeNames probeName in tempInfo.ProbeNames)
                     {
-                        float avgTemp = (tempInfo.GetProbe(probeName).Value + tempInfo.GetProbe(probeName).Value );
+                        float avgTemp = (tempInfo.GetProbe(probeName).Value + tempInfo.GetProbe(probeName).Value ) / 2.0F;
                         corrInfo.GetProbe(probeName).Value = avgTemp - 0.0F;
                     }
 
