@@ -76,6 +76,16 @@ namespace Tests
                 Assert.Equal(DeviceResult.Success, FlashLoad(driver, Path.Combine(folder, "APP.M20")).Result);
                 Assert.NotEqual(DeviceResult.Success, FlashLoad(driver, Path.Combine(folder, "APPP1.hex")).Result);
             }, "--upd");
+
+            // An M20 that starts at a later bank leaves the B20's bank 0 as loaded, unset bytes FF.
+            File.WriteAllLines(Path.Combine(folder, "BANK.B20"), header.Concat(new[] { S2(0x10), "S804000000FB" }));
+            File.WriteAllLines(Path.Combine(folder, "BANK.M20"), header.Concat(new[] { S2(0x3C000), "S804000000FB" }));
+            using (ProgressReporter pr = new ProgressReporter(1))
+            using (UPDFlashFile image = new UPDFlashFile(pr, Path.Combine(folder, "BANK.M20")))
+            {
+                byte[] bank0 = image.First(block => block.m_page == 1).m_data;
+                Assert.Equal(new byte[] { 0xFF, 0x10 }, new[] { bank0[0], bank0[0x10] });
+            }
         }
 
         private static void Run(Action<UPADDeviceDriver> job, params string[] switches)

@@ -381,10 +381,12 @@ namespace TORROMEX
             bool done = false;
             int i;
             int progressCounter = 0;
+            bool bankHasData = false;
 
             m_data = new byte[BANK_SIZE];
             m_file = new FileStream(workFileName, FileMode.Open, FileAccess.Read);
             m_reader = new StreamReader(m_file);
+            ClearDataBuffer();
 
             // The first four lines are a header and are not parsed.
             for (i = 0; i < 4; i++)
@@ -430,22 +432,27 @@ namespace TORROMEX
 
                             byteCount -= 4;
 
-                            // A record at a bank boundary stores the current buffer as the
-                            // previous bank and then starts a fresh bank. Records must therefore
-                            // arrive in address order, beginning at each bank's start.
+                            // A record at a bank boundary stores the current buffer, if it holds
+                            // data, as the previous bank and then starts a fresh bank. Records must
+                            // therefore arrive in address order, beginning at each bank's start.
                             if ((addressOffset % BANK_SIZE) == 0)
                             {
-                                m_dataBanks[blockNumber] = new DataBank(
-                                    (uint)(blockNumber * BANK_SIZE),
-                                    m_data);
+                                if (bankHasData)
+                                {
+                                    m_dataBanks[blockNumber] = new DataBank(
+                                        (uint)(blockNumber * BANK_SIZE),
+                                        m_data);
+                                }
                                 blockNumber = (byte)(addressOffset / BANK_SIZE);
                                 ClearDataBuffer();
+                                bankHasData = false;
                             }
 
                             for (int n = 0; n < byteCount; n++)
                             {
                                 m_data[(addressOffset % BANK_SIZE) + n] = byteLine[5 + n];
                             }
+                            bankHasData = true;
  
                         }
                         else if (recordType == 8)
