@@ -301,10 +301,12 @@ namespace Util
 			/// <returns></returns>
 			static public implicit operator SYSTEMTIME(Int64 FileTime)
 			{
-				// This always uses the kernel32 import, whatever the platform.
-				// FileTimeToSystemTime below chooses by platform.
+				// This chooses the import by platform, as FileTimeToSystemTime below does.
 				var bytes = new byte[16];
-				FileTimeToSystemTimePC(ref FileTime, bytes);
+				if (Environment.OSVersion.Platform == PlatformID.WinCE)
+					FileTimeToSystemTimeCE(ref FileTime, bytes);
+				else
+					FileTimeToSystemTimePC(ref FileTime, bytes);
 				var st = new SYSTEMTIME(bytes);
 				return st;
 			}
@@ -321,7 +323,10 @@ namespace Util
 				// instead. The conversion result is not checked, so a failure yields 0.
 				bytes = st.ToByteArray();    // save wMilliseconds
 				var fileTime = 0L;
-				SystemTimeToFileTimePC(bytes, ref fileTime);
+				if (Environment.OSVersion.Platform == PlatformID.WinCE)
+					SystemTimeToFileTimeCE(bytes, ref fileTime);
+				else
+					SystemTimeToFileTimePC(bytes, ref fileTime);
 				return fileTime;
 			}
 
