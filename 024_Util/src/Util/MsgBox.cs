@@ -115,8 +115,8 @@ namespace Util
         }
         public static void FatalError(string text)
         {
-            // This sends MsgBoxType.Error, not FatalError, so handlers do not see it as fatal.
-            m_instance.RaiseShowMsgBox(new MsgBoxEventArgs(MsgBoxType.Error, text, MsgBoxButtons.OK));
+            // This sends MsgBoxType.FatalError, so handlers see it as fatal.
+            m_instance.RaiseShowMsgBox(new MsgBoxEventArgs(MsgBoxType.FatalError, text, MsgBoxButtons.OK));
         }
         public static bool OKCancel(string text)
         {
