@@ -897,7 +897,7 @@ namespace DDDorritor
             logFile.WriteByte(0x49);// I
             
             m_txData.Clear();
-            m_txData.AddByte(0x50); //CMD_DOWNLOAD_PTI_LOG
+            m_txData.AddByte(CMD_DOWNLOAD_PTI_LOG);
             m_txData.AddByte(IGNORE);
             m_txData.AddByte(IGNORE);
             m_txData.AddByte(IGNORE);

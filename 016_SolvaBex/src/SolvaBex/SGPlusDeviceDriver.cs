@@ -1425,7 +1425,7 @@ namespace SolvaBex
                 uint hours;
                 DateTime tripstartDateTime;
                 // Timer 0 is read as the elapsed hours since trip start.
-                if (!m_sgPlusProtocol.ReadTimer(0, out hours))
+                if (!m_sgPlusProtocol.ReadTimer(SGPlusProtocol.TIMER_NO_RUN_HOURS, out hours))
                     tripstartDateTime = DateTime.MinValue;
                 else
                 {

@@ -87,32 +87,32 @@ namespace SolvaBex
 			protocol.SleepToGiveSGPlusAChance();
 
 			uint timer0;
-			success &= protocol.ReadTimer( 0, out timer0 );
+			success &= protocol.ReadTimer( SGPlusProtocol.TIMER_NO_RUN_HOURS, out timer0 );
 			pr.IncrementStep();
 			protocol.SleepToGiveSGPlusAChance();
 
 			uint timer1;
-			success &= protocol.ReadTimer( 1, out timer1 );
+			success &= protocol.ReadTimer( SGPlusProtocol.TIMER_NO_HOUR_METER_ONE, out timer1 );
 			pr.IncrementStep();
 			protocol.SleepToGiveSGPlusAChance();
 
 			uint timer2;
-			success &= protocol.ReadTimer( 2, out timer2 );
+			success &= protocol.ReadTimer( SGPlusProtocol.TIMER_NO_HOUR_METER_TWO, out timer2 );
 			pr.IncrementStep();
 			protocol.SleepToGiveSGPlusAChance();
 
 			uint timer3;
-			success &= protocol.ReadTimer( 3, out timer3 );
+			success &= protocol.ReadTimer( SGPlusProtocol.TIMER_NO_ENGINE_OFF_HOURS, out timer3 );
 			pr.IncrementStep();
 			protocol.SleepToGiveSGPlusAChance();
 
 			uint timer6;
-			success &= protocol.ReadTimer( 6, out timer6 );
+			success &= protocol.ReadTimer( SGPlusProtocol.TIMER_NO_RUN_HOURS_50HZ, out timer6 );
 			pr.IncrementStep();
 			protocol.SleepToGiveSGPlusAChance();
 
 			uint timer7;
-			success &= protocol.ReadTimer( 7, out timer7 );
+			success &= protocol.ReadTimer( SGPlusProtocol.TIMER_NO_RUN_HOURS_60HZ, out timer7 );
 			pr.IncrementStep();
 			protocol.SleepToGiveSGPlusAChance();
 
