@@ -259,7 +259,7 @@ namespace CPComm.Flashload
 			// the raw byte.
 			if (flashFile.ReleaseDateVersion < 100)
 			{
-				m_txData.AddByte(Byte.Parse(((int)flashFile.ReleaseDateVersion).ToString(), NumberStyles.HexNumber));
+				m_txData.AddByte(Byte.Parse(flashFile.ReleaseDateVersion.ToString(), NumberStyles.HexNumber));
 			}
 			else
 			{
@@ -289,7 +289,7 @@ namespace CPComm.Flashload
 			m_txData.AddByte(Byte.Parse(' ' + d.Day.ToString(), NumberStyles.HexNumber));
 			if (flashFile.ReleaseDateVersion < 100)
 			{
-				m_txData.AddByte(Byte.Parse(((int)flashFile.ReleaseDateVersion).ToString(), NumberStyles.HexNumber));
+				m_txData.AddByte(Byte.Parse(flashFile.ReleaseDateVersion.ToString(), NumberStyles.HexNumber));
 			}
 			else
 			{

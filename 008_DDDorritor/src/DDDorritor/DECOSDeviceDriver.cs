@@ -318,7 +318,7 @@ namespace DDDorritor
             }
             finally
             {
-                if (pr != null) ((IDisposable)pr).Dispose();
+                if (pr != null) pr.Dispose();
             }
         }
 
@@ -679,7 +679,7 @@ namespace DDDorritor
             }
             finally
             {
-                if (pr != null) ((IDisposable)pr).Dispose();
+                if (pr != null) pr.Dispose();
             }
         }
         #endregion

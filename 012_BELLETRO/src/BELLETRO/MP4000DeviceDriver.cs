@@ -100,7 +100,7 @@ namespace BELLETRO
         {
             // Each public request only queues work; the result arrives later through the matching
             // response event, with Result left unchanged if every attempt failed.
-            return AddRequest((object)RequestType.ReadContainerInformation, m_containerInformationResponse, new DeviceContainerInformationEventArgs(DeviceRequestType.Read));
+            return AddRequest(RequestType.ReadContainerInformation, m_containerInformationResponse, new DeviceContainerInformationEventArgs(DeviceRequestType.Read));
         }
 
         /// <summary>

@@ -371,12 +371,12 @@ namespace BELLETRO
 					tempInfo.AddProbe(DeviceProbeNames.AmbientAir, ((float)m_rxData.GetShort(12)) / 100f);
 
 					corrInfo.ProbeCorrectionFactorValueStep = 0.1f;
-					corrInfo.MinProbeCorrectionFactorValue = (float)(m_rxData.GetSignedByte(14) / 100f);
-					corrInfo.MaxProbeCorrectionFactorValue = (float)(m_rxData.GetSignedByte(15) / 100f);
-					corrInfo.AddProbe(DeviceProbeNames.Evaporator, (float)(m_rxData.GetSignedByte(16) / 100f));
-					corrInfo.AddProbe(DeviceProbeNames.SupplyAir, (float)(m_rxData.GetSignedByte(17) / 100f));
-					corrInfo.AddProbe(DeviceProbeNames.ReturnAir, (float)(m_rxData.GetSignedByte(18) / 100f));
-					corrInfo.AddProbe(DeviceProbeNames.AmbientAir, (float)(m_rxData.GetSignedByte(19) / 100f));
+					corrInfo.MinProbeCorrectionFactorValue = m_rxData.GetSignedByte(14) / 100f;
+					corrInfo.MaxProbeCorrectionFactorValue = m_rxData.GetSignedByte(15) / 100f;
+					corrInfo.AddProbe(DeviceProbeNames.Evaporator, m_rxData.GetSignedByte(16) / 100f);
+					corrInfo.AddProbe(DeviceProbeNames.SupplyAir, m_rxData.GetSignedByte(17) / 100f);
+					corrInfo.AddProbe(DeviceProbeNames.ReturnAir, m_rxData.GetSignedByte(18) / 100f);
+					corrInfo.AddProbe(DeviceProbeNames.AmbientAir, m_rxData.GetSignedByte(19) / 100f);
 
 					return true;
 				}

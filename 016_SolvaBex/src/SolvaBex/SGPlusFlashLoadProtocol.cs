@@ -231,7 +231,7 @@ namespace SolvaBex
 			// sent raw instead of as BCD.
 			if (header.m_releaseDateVersion < 100)
 			{
-				m_txData.AddByte(byte.Parse(Convert.ToString((int)header.m_releaseDateVersion), System.Globalization.NumberStyles.HexNumber));
+				m_txData.AddByte(byte.Parse(Convert.ToString(header.m_releaseDateVersion), System.Globalization.NumberStyles.HexNumber));
 			}
 			else
 			{
@@ -271,7 +271,7 @@ namespace SolvaBex
 			m_txData.AddByte(byte.Parse(" " + Convert.ToString(dt.Day), System.Globalization.NumberStyles.HexNumber));
 			if (header.m_releaseDateVersion < 100)
 			{
-				m_txData.AddByte(byte.Parse(Convert.ToString((int)header.m_releaseDateVersion), System.Globalization.NumberStyles.HexNumber));
+				m_txData.AddByte(byte.Parse(Convert.ToString(header.m_releaseDateVersion), System.Globalization.NumberStyles.HexNumber));
 			}
 			else
 			{
