@@ -65,8 +65,7 @@ namespace DDMPXXXX
                 result = (ushort)(result ^ (ushort)(buf[i] << 8));
                 for (j = 0; j < 8; j++)
                 {
-                    ushort iTmp = (ushort)(result & 0x8000);
-                    if (iTmp != 0)
+                    if ((result & 0x8000) != 0)
                     {
                         result <<= 1;
                         result = (ushort)(result ^ 0x1021);

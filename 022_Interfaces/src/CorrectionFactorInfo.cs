@@ -99,8 +99,7 @@ namespace Interfaces
         {
             get 
             {
-                var lst = new List<DeviceProbeNames> (m_probes.Keys);
-                return lst;
+                return new List<DeviceProbeNames> (m_probes.Keys);
             }
         }
 

@@ -98,8 +98,7 @@ namespace LogManIIPCApp
             LogEntry[] logEntries = Log.UILogEntries;
             foreach (LogEntry logEntry in logEntries)
             {
-                DateTime dt = logEntry.TimeStamp;
-                string ts = dt.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                string ts = logEntry.TimeStamp.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 
                 ListViewItem item = new ListViewItem(ts);
                 item.SubItems.Add(logEntry.Level.ToString());

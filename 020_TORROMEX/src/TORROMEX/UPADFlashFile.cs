@@ -159,9 +159,7 @@ namespace TORROMEX
             // The bank is copied into DataBank, so m_data can be reallocated for the next file.
             m_reader.Close();
 
-            DataBank dataBank = new DataBank(address, m_data);
-
-            return dataBank;
+            return new DataBank(address, m_data);
         }
 
         private static byte[] LineToByteArray(string line)

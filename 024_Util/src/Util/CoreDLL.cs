@@ -307,8 +307,7 @@ namespace Util
 					FileTimeToSystemTimeCE(ref FileTime, bytes);
 				else
 					FileTimeToSystemTimePC(ref FileTime, bytes);
-				var st = new SYSTEMTIME(bytes);
-				return st;
+				return new SYSTEMTIME(bytes);
 			}
 
 			/// <summary>
@@ -318,10 +317,8 @@ namespace Util
 			/// <returns></returns>
 			static public implicit operator Int64(SYSTEMTIME st)
 			{
-				var bytes = new byte[16];
-				// The freshly allocated array is discarded and the object's own buffer is passed
-				// instead. The conversion result is not checked, so a failure yields 0.
-				bytes = st.ToByteArray();    // save wMilliseconds
+				// The conversion result is not checked, so a failure yields 0.
+				var bytes = st.ToByteArray();    // save wMilliseconds
 				var fileTime = 0L;
 				if (Environment.OSVersion.Platform == PlatformID.WinCE)
 					SystemTimeToFileTimeCE(bytes, ref fileTime);
