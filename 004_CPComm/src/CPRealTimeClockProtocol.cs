@@ -38,10 +38,10 @@ namespace CPComm
 				// 5; extra bytes are ignored.
 				if (m_rxData.Count >= 6)
 				{
-					const int expectedYear = 2000;
+					const int baseYear = 2000;
 					try
 					{
-						int year = m_rxData.GetBCDByte(0) + expectedYear;
+						int year = m_rxData.GetBCDByte(0) + baseYear;
 						int month = m_rxData.GetBCDByte(1);
 						int day = m_rxData.GetBCDByte(2);
 						int hour = m_rxData.GetBCDByte(3);

@@ -343,19 +343,19 @@ namespace SyteTo
 				// 3 more bytes.
 				if (m_rxHeader.dataLength >= 3)
 				{
-					byte replyAddress = m_rxBuf.GetByte(9);
+					byte replyTableNo = m_rxBuf.GetByte(9);
 					byte replySize = m_rxBuf.GetByte(10);
 
 					// The echoed table number and size must match the request; a mismatch is
 					// treated as fatal even though the reply was acknowledged.
-					if (tableNo == replyAddress && tableSize == replySize)
+					if (tableNo == replyTableNo && tableSize == replySize)
 					{
 						table.AddBytes(m_rxBuf.Bytes, 11, m_rxHeader.dataLength - 3);
 					}
 					else
 					{
 						m_log.Error("ReadTable", string.Format("Invalid table no./block={0}/{1} received, expected table no./block={2}/{3}",
-							replyAddress, replySize, tableNo, tableSize));
+							replyTableNo, replySize, tableNo, tableSize));
 						m_response = Response.FatalError;
 					}
 				}

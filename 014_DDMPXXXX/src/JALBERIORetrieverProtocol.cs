@@ -1089,12 +1089,12 @@ namespace DDMPXXXX {
         /// </summary>
         /// <returns>True if checksum was ok.</returns>
         private bool VerifyChecksum() {
-            byte givenChecksum = 
+            byte calculatedChecksum = 
                 CalculateChecksum(m_rxTlg.Bytes, m_rxTlg.Count - 1);
             byte receivedChecksum = 
                 m_rxTlg.Bytes[m_rxTlg.Count - 1];
 
-            return (givenChecksum == receivedChecksum);
+            return (calculatedChecksum == receivedChecksum);
         }
         /// <summary>
         /// Verifies that the device responded with OK.

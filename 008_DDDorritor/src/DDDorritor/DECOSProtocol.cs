@@ -1148,8 +1148,7 @@ namespace DDDorritor
             bool success;
             ushort currentDataPointer; 
             ushort nextDataPointer;
-            // This is a local flag that resets for each call, despite its name.
-            bool m_isFirstPiece = true;
+            bool isFirstPiece = true;
 
             m_log.Info("ReadTripLog", "Reading Trip log v1...");
 
@@ -1241,12 +1240,12 @@ namespace DDDorritor
 
                         if (dataIsOk)
                         {
-                            if (m_isFirstPiece)
+                            if (isFirstPiece)
                             {
                                 logFile.WriteByte(0x1b);// ESC
                                 logFile.WriteByte(0x47);// G
 
-                                m_isFirstPiece = false;
+                                isFirstPiece = false;
                             }
                             ByteStuffRecievedDataAndWriteToLogFile(logFile,BLOCK_TERM_CNT+(i*LOG_ENTRY_SIZE),LOG_ENTRY_SIZE);
                         }

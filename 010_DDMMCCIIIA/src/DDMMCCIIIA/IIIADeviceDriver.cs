@@ -98,10 +98,10 @@ namespace DDMMCCIIIA
                 pr.StepCount = (baudRates.Length + 1);
 
                 // Try all baud rates
-                foreach (int baudRange in baudRates)
+                foreach (int baudRate in baudRates)
                 {
-                    rs232Channel.BaudRate = baudRange;
-                    pr.SetMessage(string.Format("Connecting {0}...", baudRange));
+                    rs232Channel.BaudRate = baudRate;
+                    pr.SetMessage(string.Format("Connecting {0}...", baudRate));
                     pr.IncrementStep();
 
                     // Give the device time to enter binary mode

@@ -606,7 +606,7 @@ namespace BELLETRO
             bool success = false;
             int retries = 0;
             string containerID = args.ContainerID;
-            string temp = string.Empty;
+            string readBackContainerID = string.Empty;
             using (ProgressReporter pr = new ProgressReporter())
             {
                 while ((retries++ < RETRY_COUNT))
@@ -621,10 +621,10 @@ namespace BELLETRO
                     {
                         pr.SetMessage(retries, RETRY_COUNT, "Reading container ID...", false);
                         pr.IncrementStep();
-                        success = this.m_mp4000Protocol.ReadContainerID(out temp);
+                        success = this.m_mp4000Protocol.ReadContainerID(out readBackContainerID);
                         // The write is only trusted once a read-back returns the same ID; a
                         // controller that accepts but alters the value counts as a failed attempt.
-                        success &= (string.Compare(temp, containerID, StringComparison.CurrentCulture) == 0);
+                        success &= (string.Compare(readBackContainerID, containerID, StringComparison.CurrentCulture) == 0);
                         if (success)
                         {
                             args.ContainerID = containerID;

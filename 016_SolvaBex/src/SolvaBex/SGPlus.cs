@@ -816,7 +816,7 @@ namespace SolvaBex
 		/// the scan reaches the end of the buffer, after first returning any block still open at
 		/// that point.
 		/// </summary>
-		private bool GetNextDataBlock(byte[] m_data, ref int m_dataIndex, out DataBlock block)
+		private bool GetNextDataBlock(byte[] data, ref int dataIndex, out DataBlock block)
 		{
 			int blockLength = 0;    // length of block of real data
 			bool banking = false;   // looking for start of a block of real data
@@ -824,12 +824,12 @@ namespace SolvaBex
 			while (true)
 			{
 				// don't handle last byte in buffer
-				if (m_dataIndex + blockLength >= m_data.Length) //Replaces EOF marker
+				if (dataIndex + blockLength >= data.Length) //Replaces EOF marker
 				{
 					if (banking == true)
 					{
-						block = new DataBlock(m_data, m_dataIndex, blockLength);
-						m_dataIndex += blockLength;
+						block = new DataBlock(data, dataIndex, blockLength);
+						dataIndex += blockLength;
 						return true;
 					}
 					block = null;
@@ -838,14 +838,14 @@ namespace SolvaBex
 
 				// if next MIN_BLOCK_SIZE is all 0xff then 
 				// consider ending the block
-				if (ContainsOnly(m_data, m_dataIndex + blockLength, MIN_BLOCK_SIZE, 0xff))
+				if (ContainsOnly(data, dataIndex + blockLength, MIN_BLOCK_SIZE, 0xff))
 				{
 					// if at least 1 block of real data has been read
 					// then might be able to end now
 					if (banking == true)
 					{
-						block = new DataBlock(m_data, m_dataIndex, blockLength);
-						m_dataIndex += blockLength;
+						block = new DataBlock(data, dataIndex, blockLength);
+						dataIndex += blockLength;
 						return true;
 					}
 				}
@@ -855,7 +855,7 @@ namespace SolvaBex
 					if (banking == false)
 					{
 						banking = true;
-						m_dataIndex += blockLength;
+						dataIndex += blockLength;
 						blockLength = 0;
 					}
 
@@ -863,8 +863,8 @@ namespace SolvaBex
 					// so check it
 					if (blockLength >= MAX_BLOCK_SIZE)
 					{
-						block = new DataBlock(m_data, m_dataIndex, blockLength);
-						m_dataIndex += blockLength;
+						block = new DataBlock(data, dataIndex, blockLength);
+						dataIndex += blockLength;
 						return true;
 					}
 				}

@@ -327,8 +327,8 @@ namespace TORROMEX
                     
                     // B20 is loaded before M20, so where both fill the same bank, the M20 data
                     // replaces it.
-                    this.LoadPDdFileData(pr, fileB20);
-                    this.LoadPDdFileData(pr, fileM20);
+                    this.LoadUPDFileData(pr, fileB20);
+                    this.LoadUPDFileData(pr, fileM20);
                 }
                 else
                     throw new ArgumentException(".M20 or .B20 file missing or invalid.", "fileName");
@@ -372,9 +372,9 @@ namespace TORROMEX
             }
         }
 
-        private void LoadPDdFileData(ProgressReporter pr, string workFileName)
+        private void LoadUPDFileData(ProgressReporter pr, string workFileName)
         {
-            byte blockNumber = 0;
+            byte bankNumber = 0;
             string workLine;
             bool done = false;
             int i;
@@ -437,11 +437,11 @@ namespace TORROMEX
                             {
                                 if (bankHasData)
                                 {
-                                    m_dataBanks[blockNumber] = new DataBank(
-                                        (uint)(blockNumber * BANK_SIZE),
+                                    m_dataBanks[bankNumber] = new DataBank(
+                                        (uint)(bankNumber * BANK_SIZE),
                                         m_data);
                                 }
-                                blockNumber = (byte)(addressOffset / BANK_SIZE);
+                                bankNumber = (byte)(addressOffset / BANK_SIZE);
                                 ClearDataBuffer();
                                 bankHasData = false;
                             }
@@ -455,10 +455,10 @@ namespace TORROMEX
                         }
                         else if (recordType == 8)
                         {    
-                            m_dataBanks[blockNumber] = new DataBank(
-                                (uint)(blockNumber * BANK_SIZE),
+                            m_dataBanks[bankNumber] = new DataBank(
+                                (uint)(bankNumber * BANK_SIZE),
                                 m_data);
-                            blockNumber = 0;
+                            bankNumber = 0;
                             ClearDataBuffer();
                             done = true;
                         }
