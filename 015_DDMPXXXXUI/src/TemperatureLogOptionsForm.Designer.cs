@@ -86,7 +86,7 @@ namespace DDMPXXXXUI {
 			this.Name = "TemperatureLogOptionsForm";
 			this.Text = "Temperature Log Options";
 			this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
-			this.Load += new System.EventHandler(this.TransferLogOptionsForm_Load);
+			this.Load += new System.EventHandler(this.TemperatureLogOptionsForm_Load);
 			this.Controls.SetChildIndex( this.btnFromTripStart, 0 );
 			this.Controls.SetChildIndex( this.btnFromDate, 0 );
 			this.Controls.SetChildIndex( this.btnAllData, 0 );

@@ -11,7 +11,7 @@ namespace DDMPXXXXUI {
 		/// Filtered choices follow what the driver reports it supports; All Data stays enabled
 		/// regardless.
 		/// </summary>
-		private void TransferLogOptionsForm_Load(object sender, EventArgs e) {
+		private void TemperatureLogOptionsForm_Load(object sender, EventArgs e) {
 			btnFromTripStart.Enabled = Module.DeviceDriver.CanTemperatureLogFromTripStart;
 			btnFromDate.Enabled = Module.DeviceDriver.CanTemperatureLogFromDate;
 		}

@@ -100,7 +100,7 @@ namespace SolvaBexUI
          this.btnGensetSetup.Size = new System.Drawing.Size(230, 40);
          this.btnGensetSetup.TabIndex = 8;
          this.btnGensetSetup.Text = "Genset Setup";
-         this.btnGensetSetup.Click += new System.EventHandler(this.btnGensetSetups_Click);
+         this.btnGensetSetup.Click += new System.EventHandler(this.btnGensetSetup_Click);
          // 
          // ManualOperationForm
          // 
@@ -157,7 +157,7 @@ namespace SolvaBexUI
          CommonUI.Forms.ShowDateTimeForm(Module.DeviceDriver);
       }
 
-      private void btnGensetSetups_Click(object sender, EventArgs e)
+      private void btnGensetSetup_Click(object sender, EventArgs e)
       {
          // Unqualified Forms resolves to SolvaBexUI.Forms here, not CommonUI.Forms, so the setup
          // form is cached and reused.

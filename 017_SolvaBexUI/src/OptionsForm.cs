@@ -32,7 +32,7 @@ namespace SolvaBexUI
 
       /////////////////////////////////////////////////////////////////////////
 
-      private void LowFuelWarningLevelForm_Load(object sender, EventArgs e)
+      private void OptionsForm_Load(object sender, EventArgs e)
       {
          // Lists are cleared first because Load can run again for the same instance; item order
          // matters, since index 0 means ON or YES on both read and write.
@@ -62,7 +62,7 @@ namespace SolvaBexUI
          return m_device.ReadOptions();
       }
 
-      private void LowFuelWarningLevelForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+      private void OptionsForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
       {
          m_device.OptionsResponse -= new EventHandler<SGPlusDeviceOptionsEventArgs>(m_device_OptionsResponse);
       }
@@ -300,8 +300,8 @@ namespace SolvaBexUI
          this.Name = "OptionsForm";
          this.Text = "Options";
          this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
-         this.Load += new System.EventHandler(this.LowFuelWarningLevelForm_Load);
-         this.Closing += new System.ComponentModel.CancelEventHandler(this.LowFuelWarningLevelForm_Closing);
+         this.Load += new System.EventHandler(this.OptionsForm_Load);
+         this.Closing += new System.ComponentModel.CancelEventHandler(this.OptionsForm_Closing);
 
          this.Controls.SetChildIndex(this.btnApply, 0);
          this.Controls.SetChildIndex(this.btnClose, 0);

@@ -12,7 +12,7 @@ namespace Interfaces
         DeviceEventArgs
     {
         string m_filename;
-        FlashLoadContinueCallback m_coutinueCallback;
+        FlashLoadContinueCallback m_continueCallback;
 
         public DeviceFlashLoadEventArgs(DeviceRequestType requestType)
             : base(requestType)
@@ -21,8 +21,8 @@ namespace Interfaces
 
         public FlashLoadContinueCallback ContinueCallback
         {
-            get { return m_coutinueCallback; }
-            set { m_coutinueCallback = value; }
+            get { return m_continueCallback; }
+            set { m_continueCallback = value; }
         }
 
         public string Filename

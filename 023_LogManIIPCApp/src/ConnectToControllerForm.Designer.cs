@@ -94,7 +94,7 @@ namespace LogManIIPCApp {
             this.Name = "ConnectToControllerForm";
             this.Text = "Connect To Controller";
             this.Activated += new System.EventHandler(this.ConnectToControllerForm_Activated);
-            this.Load += new System.EventHandler(this.ConnectToDeviceForm_Load);
+            this.Load += new System.EventHandler(this.ConnectToControllerForm_Load);
             this.Controls.SetChildIndex(this.progressCtrl, 0);
             this.Controls.SetChildIndex(this.btnCancel, 0);
             this.Controls.SetChildIndex(this.btnConnect, 0);

@@ -102,7 +102,7 @@ namespace LogManIIPCApp
             ShowDialog();
         }
 
-        private void ConnectToDeviceForm_Load(object sender, EventArgs e)
+        private void ConnectToControllerForm_Load(object sender, EventArgs e)
         {
             // Handlers are attached to every module only once, because Load runs again on each
             // ShowDialog of this instance.

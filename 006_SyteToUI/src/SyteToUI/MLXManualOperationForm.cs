@@ -27,11 +27,7 @@ namespace SyteToUI
             InitializeComponent();
         }
 
-        /// <summary>
-        /// Wired to btnAllInOneLog's Click in InitializeComponent; it opens the transfer options
-        /// for the all-in-one log.
-        /// </summary>
-        private void btnTemperatureLog_Click(object sender, EventArgs e)
+        private void btnAllInOneLog_Click(object sender, EventArgs e)
         {
             MLXForms.ShowTransferAllInOneLogForm();
         }
@@ -101,7 +97,7 @@ namespace SyteToUI
             this.btnAllInOneLog.Size = new System.Drawing.Size(230, 40);
             this.btnAllInOneLog.TabIndex = 1;
             this.btnAllInOneLog.Text = "Retrieve All-In-One Log";
-            this.btnAllInOneLog.Click += new System.EventHandler(this.btnTemperatureLog_Click);
+            this.btnAllInOneLog.Click += new System.EventHandler(this.btnAllInOneLog_Click);
             // 
             // btnContainerID
             // 
