@@ -18,7 +18,7 @@ namespace SolvaBexUI
         /// Device driver module constructor.
         /// </summary>
         public Module()
-            : base( (DeviceDriver) m_deviceDriver )
+            : base( m_deviceDriver )
         {
         }
 

@@ -123,13 +123,9 @@ namespace SyteToUI
             InitializeComponent();
         }
 
-        /// <summary>
-        /// The shared driver must implement IDeviceProbeCalibration, or the cast throws
-        /// InvalidCastException when the button is clicked.
-        /// </summary>
         private void btnProbeCalibration_Click(object sender, EventArgs e)
         {
-            Forms.ShowProbeCalibrationForm((IDeviceProbeCalibration)MLXModule.DeviceDriver);
+            Forms.ShowProbeCalibrationForm(MLXModule.DeviceDriver);
         }
 
         private void btnChangeConfiguration_Click(object sender, System.EventArgs e)
@@ -138,13 +134,12 @@ namespace SyteToUI
 
         private void btnReeferUnitComment_Click(object sender, EventArgs e)
         {
-            Forms.ShowReeferUnitCommentForm((IDeviceReeferUnitComment)MLXModule.DeviceDriver);
+            Forms.ShowReeferUnitCommentForm(MLXModule.DeviceDriver);
         }
 
         private void btnContainerInformation_Click(object sender, System.EventArgs e)
         {
-            // The same cast rule applies for IDeviceContainerInformation.
-            Forms.ShowContainerInformationForm((IDeviceContainerInformation)MLXModule.DeviceDriver);
+            Forms.ShowContainerInformationForm(MLXModule.DeviceDriver);
         }
 
         private void btnClose_Click(object sender, EventArgs e)

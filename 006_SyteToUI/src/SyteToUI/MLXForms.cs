@@ -32,7 +32,7 @@ namespace SyteToUI
             logs.Add(DeviceLogType.AllInOneLog, DeviceLogFilter.FromTripStart);
             
             // Transfer logs from the trip start.
-            Forms.ShowTransferringLogsForm((IDeviceLog)MLXModule.DeviceDriver, logs);
+            Forms.ShowTransferringLogsForm(MLXModule.DeviceDriver, logs);
         }
 
         public static void ShowManualOperationForm()

@@ -34,15 +34,12 @@ namespace SyteToUI
 
         private void btnContainerID_Click(object sender, EventArgs e)
         {
-            // The shared driver must implement IDeviceContainerID, or the cast throws
-            // InvalidCastException when the button is clicked.
-            Forms.ShowContainerIDForm((IDeviceContainerID)MLXModule.DeviceDriver);
+            Forms.ShowContainerIDForm(MLXModule.DeviceDriver);
         }
 
         private void btnContainerTime_Click(object sender, EventArgs e)
         {
-            // Same rule: the driver must implement IDeviceDateTime.
-            Forms.ShowDateTimeForm((IDeviceDateTime)MLXModule.DeviceDriver);
+            Forms.ShowDateTimeForm(MLXModule.DeviceDriver);
         }
 
         private void btnContainerSetup_Click(object sender, EventArgs e)

@@ -127,7 +127,7 @@ namespace SyteToUI
         {
             DeviceLogCollection logs = new DeviceLogCollection();
             logs.Add(DeviceLogType.AllInOneLog, DeviceLogFilter.FromTripStart);
-            Forms.ShowTransferringLogsForm((IDeviceLog)MLXModule.DeviceDriver, logs);
+            Forms.ShowTransferringLogsForm(MLXModule.DeviceDriver, logs);
         }
 
         private void btnFromDate_Click(object sender, EventArgs e)
@@ -140,7 +140,7 @@ namespace SyteToUI
             {
                 DeviceLogCollection logs = new DeviceLogCollection();
                 logs.Add(DeviceLogType.AllInOneLog, DeviceLogFilter.GetFromDate(date));
-                Forms.ShowTransferringLogsForm((IDeviceLog)MLXModule.DeviceDriver, logs);
+                Forms.ShowTransferringLogsForm(MLXModule.DeviceDriver, logs);
             }
         }
 
@@ -149,7 +149,7 @@ namespace SyteToUI
             DeviceLogCollection logs = new DeviceLogCollection();
             // All Data passes DeviceLogFilter.Empty instead of a trip-start or date filter.
             logs.Add(DeviceLogType.AllInOneLog, DeviceLogFilter.Empty);
-            Forms.ShowTransferringLogsForm((IDeviceLog)MLXModule.DeviceDriver, logs);
+            Forms.ShowTransferringLogsForm(MLXModule.DeviceDriver, logs);
         }
 
         private void btnClose_Click(object sender, EventArgs e)

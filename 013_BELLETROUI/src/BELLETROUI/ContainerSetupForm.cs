@@ -118,20 +118,16 @@ namespace BELLETROUI {
 		}
 
 
-		/// <summary>
-		/// Each handler casts the single driver to the interface its screen needs; a driver lacking
-		/// that interface makes the cast throw.
-		/// </summary>
 		private void btnTripStart_Click(object sender, System.EventArgs e) {
-			CommonUI.Forms.ShowActivateTripStartForm((IDeviceActivateTripStart) Module.DeviceDriver);
+			CommonUI.Forms.ShowActivateTripStartForm(Module.DeviceDriver);
 		}
 
 		private void btnProbeCalibration_Click(object sender, System.EventArgs e) {
-			CommonUI.Forms.ShowProbeCalibrationForm((IDeviceProbeCalibration) Module.DeviceDriver);
+			CommonUI.Forms.ShowProbeCalibrationForm(Module.DeviceDriver);
 		}
 
 		private void btnContainerInformation_Click(object sender, System.EventArgs e) {
-			CommonUI.Forms.ShowContainerInformationForm((IDeviceContainerInformation) Module.DeviceDriver);
+			CommonUI.Forms.ShowContainerInformationForm(Module.DeviceDriver);
 		}
 
 		/// <summary>

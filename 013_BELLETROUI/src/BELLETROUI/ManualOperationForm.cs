@@ -150,12 +150,8 @@ namespace BELLETROUI {
 		}
 
 
-        /// <summary>
-        /// The cast throws if the driver stops implementing IDeviceContainerID; the same holds for
-        /// the date/time cast below.
-        /// </summary>
         private void btnContainerID_Click(object sender, EventArgs e) {
-            CommonUI.Forms.ShowContainerIDForm((IDeviceContainerID) Module.DeviceDriver);
+            CommonUI.Forms.ShowContainerIDForm(Module.DeviceDriver);
         }
 
 		/// <summary>
@@ -170,7 +166,7 @@ namespace BELLETROUI {
 		}
 
 		private void btnContainerTime_Click(object sender, System.EventArgs e) {
-            CommonUI.Forms.ShowDateTimeForm((IDeviceDateTime) Module.DeviceDriver);
+            CommonUI.Forms.ShowDateTimeForm(Module.DeviceDriver);
 		}
 
 		/// <summary>
