@@ -123,7 +123,7 @@ namespace Tests
         private static string Hex(int address, int value)
         {
             byte[] record = new byte[] { 16, (byte)(address >> 8), (byte)address, 0 }.Concat(Enumerable.Range(value, 16).Select(b => (byte)b)).ToArray();
-            return ":" + HexEncoding.ToString(record) + ((byte)-record.Sum(b => (int)b)).ToString("X2");
+            return ":" + HexEncoding.ToString(record) + ((byte)-record.Sum(b => b)).ToString("X2");
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace Tests
         private static string S2(int address)
         {
             byte[] record = new byte[] { 20, (byte)(address >> 16), (byte)(address >> 8), (byte)address }.Concat(Enumerable.Range(address & 0xFF, 16).Select(b => (byte)b)).ToArray();
-            return "S2" + HexEncoding.ToString(record) + ((byte)~record.Sum(b => (int)b)).ToString("X2");
+            return "S2" + HexEncoding.ToString(record) + ((byte)~record.Sum(b => b)).ToString("X2");
         }
     }
 }
