@@ -133,8 +133,11 @@ namespace SyteTo.ML1
 				channel.Parity	 = CommRS232.Parity.None;
 				channel.StopBits = CommRS232.StopBits.One;
 			}
-			// The connection result is ignored, and the status and message are left untouched.
-			m_protocol.Connect();
+			// A failed connection leaves the status NotConnected, as passed in.
+			if (m_protocol.Connect())
+			{
+				status = ConnectionStatus.Connected;
+			}
 		}
 
 		/// <summary>
