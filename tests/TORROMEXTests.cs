@@ -28,6 +28,13 @@ namespace Tests
                 Assert.Equal(128 + 300 + 22 + 128 + 2 * 128, log.Length);
                 Assert.Equal("V1.0 ", System.Text.Encoding.ASCII.GetString(log, 428, 5));
             });
+            // No trip blocks in use: the temperature data is skipped, block 0 still leads.
+            Run(driver =>
+            {
+                byte[] log = DDUPATests.TransferLog(driver);
+                Assert.Equal(128 + 22 + 128, log.Length);
+                Assert.Equal("V1.0 ", System.Text.Encoding.ASCII.GetString(log, 128, 5));
+            }, "--no-trips");
         }
 
         [Fact]

@@ -46,7 +46,7 @@ namespace Controller
                 case "ddmmcciiia": return new Iiia();
                 case "syteto": return new Mlx(switches);
                 case "ddupa": return new Upa();
-                case "torromex": return new Upad(switches.Contains("--upd"));
+                case "torromex": return new Upad(switches.Contains("--upd"), switches.Contains("--no-trips"));
                 case "ddselveza": return new RCCU5(switches);
                 case "dddorritor": return new DECOS(switches);
                 case "ddmpxxxx": return new MPXXXX(switches);

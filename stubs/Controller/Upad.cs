@@ -1,7 +1,7 @@
 // Stands in for the Thermo King uP-A+ / uP-D controller (family "torromex"): a device, not rebuilt
 // here. It answers the SYNC telegrams of the TORROMEX driver from its own state, and takes a flash
 // load the way its kind does. Switch: --upd makes it a uP-D (.M20/.B20 loads); without it, it is a
-// uP-A+ (Intel-HEX loads).
+// uP-A+ (Intel-HEX loads). Switch: --no-trips makes its trip area empty (no trip blocks in use).
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -20,16 +20,17 @@ namespace Controller
     internal sealed class Upad : Upa
     {
         private const int DateBlocks = 1;
-        private const int TripBlocks = 2;
+        private readonly int m_tripBlocks;
 
         private readonly bool m_upd;
         private readonly byte[] m_table = new byte[BlockSize];
         private bool m_bootLoader;
         private bool m_factory;
 
-        public Upad(bool upd)
+        public Upad(bool upd, bool noTrips)
         {
             m_upd = upd;
+            m_tripBlocks = noTrips ? 0 : 2;
             m_table[11] = 3;
             m_table[41] = 7;
             Encoding.ASCII.GetBytes("FLEET").CopyTo(m_table, 15);
@@ -119,10 +120,10 @@ namespace Controller
                 new byte[] { 0, 1, 0, 3, 1, LogSize >> 8, LogSize & 0xFF }.CopyTo(block, 0);
                 new byte[] { 0x02, 0x10, 0x00, 0x05 }.CopyTo(block, 24);
                 Encoding.ASCII.GetBytes(m_id).CopyTo(block, 32);
-                new byte[] { DateBlocks, TripBlocks, 0xE0, TripBlocks - 1 }.CopyTo(block, 54);
+                new byte[] { DateBlocks, (byte)m_tripBlocks, 0xE0, (byte)(m_tripBlocks - 1) }.CopyTo(block, 54);
                 Encoding.ASCII.GetBytes(m_upd ? "MPD" : "MPA").CopyTo(block, 58);
             }
-            else if (n <= LogSize / BlockSize + 1 || (n >= 0xD800 && n < 0xD800 + DateBlocks) || (n >= 0xE000 && n < 0xE000 + TripBlocks))
+            else if (n <= LogSize / BlockSize + 1 || (n >= 0xD800 && n < 0xD800 + DateBlocks) || (n >= 0xE000 && n < 0xE000 + m_tripBlocks))
                 Records(block, 0, (n & 0xFF) * 16);
             else
                 for (int i = 0; i < BlockSize; i++)

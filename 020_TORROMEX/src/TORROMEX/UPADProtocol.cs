@@ -345,13 +345,13 @@ namespace TORROMEX
 
             if ((result = ReadDataLogBlock0(out dataLog0)))
             {
+                logFile.WriteBytes(dataLog0.Bytes);
                 if (dataLog0.DateBlocksInUse > 0 && dataLog0.TripBlocksInUse > 0) 
                 {
                     // One progress step per block read. For example, LogSize 1000 gives 7 + 1
                     // temperature blocks, plus block 0, plus the date and trip blocks.
                     pr.StepCount = (dataLog0.LogSize / UPAD_DATA_BLOCK_SIZE) + 1 + 1 + dataLog0.DateBlocksInUse + dataLog0.TripBlocksInUse;
                     
-                    logFile.WriteBytes(dataLog0.Bytes);
                     result = ReadAndWriteDataLogBlocksToFile(    pr,
                                                                 1, 
                                                                 0,
